@@ -1,0 +1,43 @@
+using System.Drawing;
+using DevExpress.ExpressApp;
+using DevExpress.ExpressApp.DC;
+using DevExpress.Data.Filtering;
+using DevExpress.Persistent.Base;
+using DevExpress.Persistent.BaseImpl;
+using DevExpress.Persistent.Validation;
+using DevExpress.Xpo;
+
+namespace TorbeTec.Module {
+    [DefaultClassOptions]
+    public class ConsumerStatement : BaseObject {
+        public ConsumerStatement(Session session)
+            : base(session) {
+        }
+        [Association("Individual-ConsumerStatement")]
+        public Individual Individual;
+        private bool activeEquifax;
+        public bool ActiveEquifax {
+            get { return activeEquifax; }
+            set { activeEquifax = value; }
+        }
+        private bool activeExperian;
+        public bool ActiveExperian {
+            get { return activeExperian; }
+            set { activeExperian = value; }
+        }
+        private bool activeTransUnion;
+        public bool ActiveTransUnion {
+            get { return activeTransUnion; }
+            set { activeTransUnion = value; }
+        }
+        private string notes;
+        [Size(4096)]
+        public string Notes {
+            get { return notes; }
+            set {
+                notes = value;
+                OnChanged("Notes");
+            }
+        }
+    }
+}

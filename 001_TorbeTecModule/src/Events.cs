@@ -1,0 +1,33 @@
+using DevExpress.Xpo;
+using DevExpress.ExpressApp.Utils;
+
+using DevExpress.ExpressApp;
+using DevExpress.Persistent.Base;
+using DevExpress.Persistent.BaseImpl;
+using DevExpress.Persistent.Validation;
+
+namespace TorbeTec.Module
+{
+    [DefaultClassOptions]
+    public class Events : Event
+    {
+        public Events(Session session) : base(session) { }
+
+        protected internal Individual individual;
+
+        [Association("Individual-Events")]
+        public Individual Individual;
+
+        /// <summary>
+        /// Before every save, Subject is replaced with the client's full name.
+        /// </summary>
+        protected override void OnSaving()
+
+        {
+            // Individual must be set before saving; otherwise this line throws.
+            base.Subject = Individual.FullName;
+            base.OnSaving();
+        }
+
+    }
+}

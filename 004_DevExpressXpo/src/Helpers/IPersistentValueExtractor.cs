@@ -1,0 +1,7 @@
+namespace DevExpress.Xpo.Helpers {
+	using DevExpress.Data.Filtering;
+
+	public interface IPersistentValueExtractor {
+		object ExtractPersistentValue(object criterionValue);
+	}
+}

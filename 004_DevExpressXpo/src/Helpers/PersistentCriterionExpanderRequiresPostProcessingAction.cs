@@ -1,0 +1,8 @@
+namespace DevExpress.Xpo.Helpers {
+	public enum PersistentCriterionExpanderRequiresPostProcessingAction {
+		None,
+		WriteToConsole,
+		ThrowException,
+		WriteToLog
+	}
+}

@@ -1,0 +1,5 @@
+namespace DevExpress.Xpo.Metadata.Helpers {
+	public interface IXPDictionaryProvider {
+		XPDictionary Dictionary { get;}
+	}
+}

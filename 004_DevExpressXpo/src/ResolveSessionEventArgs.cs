@@ -1,0 +1,3 @@
+namespace DevExpress.Xpo {
+	public delegate void ResolveSessionEventHandler(object sender, ResolveSessionEventArgs e);
+}

@@ -1,0 +1,3 @@
+namespace DevExpress.Xpo {
+	public delegate void SchemaInitEventHandler(object sender, SchemaInitEventArgs e);
+}

@@ -1,0 +1,9 @@
+namespace DevExpress.Xpo {
+	using DevExpress.Xpo.Exceptions;
+	using DevExpress.Xpo.DB.Exceptions;
+	public enum ServerExceptionThrownAction {
+		Skip = 0,
+		Rethrow = 1
+	}
+	public delegate void ServerExceptionThrownEventHandler(object sender, ServerExceptionThrownEventArgs e);
+}

@@ -1,0 +1,3 @@
+namespace DevExpress.Xpo {
+	public enum SortDirection { None = 0, Ascending = 1, Descending = 2 }
+}
