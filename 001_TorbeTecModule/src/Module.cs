@@ -18,7 +18,7 @@ namespace TorbeTec.Module {
         /// </summary>
         public override System.Collections.Generic.IList<System.Reflection.Assembly> GetPersistentObjectAssemblies() {
             System.Collections.Generic.IList<System.Reflection.Assembly> res = new System.Reflection.Assembly[] {
-                typeof(DevExpress.ExpressApp.Validation.Module).Assembly,
+                typeof(DevExpress.ExpressApp.Validation.Win.Module).Assembly,
                 typeof(DevExpress.Persistent.BaseImpl.Person).Assembly };
 			return res;
         }
@@ -26,7 +26,7 @@ namespace TorbeTec.Module {
         /// The Validation module is loaded with this module.
         /// </summary>
         public override DevExpress.ExpressApp.ModuleTypeList GetAdditionalModuleTypes() {
-			return new DevExpress.ExpressApp.ModuleTypeList(typeof(DevExpress.ExpressApp.Validation.Module));
+			return new DevExpress.ExpressApp.ModuleTypeList(typeof(DevExpress.ExpressApp.Validation.Win.Module));
         }
         public override string Name
         {

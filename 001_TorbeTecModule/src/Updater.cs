@@ -7,8 +7,6 @@ using DevExpress.Xpo;
 
 using DevExpress.ExpressApp.Reports;
 
-using DevExpress.XtraReports.UI;
-using DevExpress.XtraPrinting;
 
 namespace TorbeTec.Module 
 { 

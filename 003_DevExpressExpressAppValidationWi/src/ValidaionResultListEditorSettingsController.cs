@@ -2,7 +2,6 @@ using System;
 using DevExpress.ExpressApp.Actions;
 using DevExpress.ExpressApp.Win.Editors;
 using DevExpress.XtraGrid.Views.Grid;
-using DevExpress.ExpressApp.Validation.AllContextsView;
 using DevExpress.ExpressApp.Validation.DiagnosticViews;
 using DevExpress.ExpressApp.Editors;
 using DevExpress.ExpressApp.SystemModule;

@@ -1,7 +1,6 @@
 namespace DevExpress.Xpo {
 	using DevExpress.Data.Filtering;
 	using DevExpress.Data.Filtering.Helpers;
-	using DevExpress.Xpo.DB.Exceptions;
 	using DevExpress.Xpo;
 	using DevExpress.Xpo.Exceptions;
 	using DevExpress.Xpo.DB;

@@ -1,6 +1,5 @@
 namespace DevExpress.Xpo {
 	using DevExpress.Xpo.Exceptions;
-	using DevExpress.Xpo.DB.Exceptions;
 	public enum ServerExceptionThrownAction {
 		Skip = 0,
 		Rethrow = 1

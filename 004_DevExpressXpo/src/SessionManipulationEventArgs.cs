@@ -2,7 +2,6 @@ namespace DevExpress.Xpo {
 	using DevExpress.Data.Filtering;
 	using DevExpress.Data.Filtering.Helpers;
 	using DevExpress.Xpo.DB;
-	using DevExpress.Xpo.DB.Exceptions;
 	using DevExpress.Xpo.Metadata;
 	public delegate void SessionManipulationEventHandler(object sender, SessionManipulationEventArgs e);
 }

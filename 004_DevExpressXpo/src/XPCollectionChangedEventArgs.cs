@@ -6,5 +6,16 @@ namespace DevExpress.Xpo {
 		AfterRemove = 3
 	}
 
+	public class XPCollectionChangedEventArgs : System.EventArgs {
+		XPCollectionChangedType collectionChangedType;
+		object changedObject;
+		public XPCollectionChangedEventArgs(XPCollectionChangedType collectionChangedType, object changedObject) {
+			this.collectionChangedType = collectionChangedType;
+			this.changedObject = changedObject;
+		}
+		public XPCollectionChangedType CollectionChangedType { get { return collectionChangedType; } }
+		public object ChangedObject { get { return changedObject; } }
+	}
+
 	public delegate void XPCollectionChangedEventHandler(object sender, XPCollectionChangedEventArgs e);   
 }
