@@ -51,7 +51,8 @@ namespace TorbeTec.Tests {
             IComparer byRank = Comparer(new SortProperty("RankValue", SortingDirection.Descending));
             rows.Sort(byRank);
             Assert.Equal(2, ((Row)rows[0]).Rank);
-            Assert.Equal(1, XPCollectionCompare.GetPos(byRank, new Row("x", 2), rows));
+            Assert.Equal(0, XPCollectionCompare.GetPos(byRank, new Row("x", 2), rows));
+            Assert.Equal(1, XPCollectionCompare.GetPos(byRank, new Row("x", 1), rows));
             Assert.Equal(rows.Count, XPCollectionCompare.GetPos(byRank, new Row("x", -1), rows));
         }
 

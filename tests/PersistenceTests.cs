@@ -114,15 +114,17 @@ namespace TorbeTec.Tests {
                 creditor.Balance = name.Length;
                 client.Creditors.Add(creditor);
             }
-            new Creditors(session).CreditorName = "other";
+            Creditors other = new Creditors(session);
+            other.CreditorName = "other";
+            other.Balance = 9;
             session.CommitChanges();
             UnitOfWork fresh = new UnitOfWork(session.DataLayer);
             Individual loaded = fresh.GetObjectByKey<Individual>(client.Oid);
             Assert.Equal(3, loaded.Creditors.Count);
             XPCollection<Creditors> sorted = new XPCollection<Creditors>(fresh, new BinaryOperator(new OperandProperty("Balance"), new OperandValue(4.0), BinaryOperatorType.Greater));
             sorted.Sorting = new SortingCollection(new SortProperty("Balance", SortingDirection.Descending), new SortProperty("CreditorName", SortingDirection.Ascending));
-            Assert.Equal(new string[] { "Alpha", "gamma", "other" }, new string[] { sorted[0].CreditorName, sorted[1].CreditorName, sorted[2].CreditorName });
-            Assert.Equal(2, new XPCollection<Creditors>(fresh, CriteriaOperator.Parse("[Individual.Oid] = {" + client.Oid + "} And [Balance] < 5.0")).Count);
+            Assert.Equal(new string[] { "other", "Alpha", "gamma" }, new string[] { sorted[0].CreditorName, sorted[1].CreditorName, sorted[2].CreditorName });
+            Assert.Equal(1, new XPCollection<Creditors>(fresh, CriteriaOperator.Parse("[Individual.Oid] = {" + client.Oid + "} And [Balance] < 5.0")).Count);
         }
 
         [Fact]
