@@ -1,0 +1,151 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Windows.Forms;
+using DevExpress.Data.Filtering;
+using DevExpress.ExpressApp;
+using DevExpress.ExpressApp.Actions;
+using DevExpress.ExpressApp.Reports;
+using DevExpress.ExpressApp.Win;
+using DevExpress.Xpo;
+using TorbeTec.Module;
+using Xunit;
+using ListView = DevExpress.ExpressApp.ListView;
+
+namespace TorbeTec.Tests {
+    /// <summary>The start's application, with error messages recorded instead of shown.</summary>
+    public class TestApplication : WinApplication {
+        public List<string> Messages = new List<string>();
+        public TestApplication(string file) {
+            Modules.Add(new DevExpress.ExpressApp.SystemModule.SystemModule());
+            Modules.Add(new TorbeTec.Module.Module());
+            Modules.Add(new DevExpress.ExpressApp.FileAttachments.Win.Module());
+            Modules.Add(new DevExpress.ExpressApp.Objects.Module());
+            ConnectionString = "Data Source=" + file;
+            Setup();
+            CreateMainWindow();
+        }
+        protected override void ShowErrorMessage(string message) {
+            Messages.Add(message);
+        }
+        public SimpleAction FindAction(string caption) {
+            foreach(SimpleAction action in MainWindow.GetActiveActions()) {
+                if(action.Caption == caption) return action;
+            }
+            return null;
+        }
+        public void Run(string caption, ListView view) {
+            FindAction(caption).DoExecute(view.SelectedObjects);
+        }
+    }
+
+    public class HostTests {
+        static int Count(TestApplication application, Type type) {
+            return application.CreateObjectSpace().CreateCollection(type).Count;
+        }
+
+        [Fact]
+        public void J1_SetupSeedsOnceAndStartShowsTheAgencies() {
+            string file = TestData.NewFile();
+            for(int start = 0; start < 2; start++) {
+                TestApplication application = new TestApplication(file);
+                Assert.Equal(3, Count(application, typeof(Agency)));
+                Assert.Equal(1, Count(application, typeof(Contacts)));
+                Assert.Equal(9, Count(application, typeof(CreditDisputeType)));
+                Assert.Equal(3, Count(application, typeof(TaskType)));
+                Assert.Equal(19, Count(application, typeof(ReportData)));
+            }
+            TestApplication started = new TestApplication(file);
+            ReportData report = started.CreateObjectSpace().Session.FindObject<ReportData>(new BinaryOperator("Name", "Consumer FICO Information"));
+            Assert.Contains("FicoInfo", report.Content);
+            Agency equifax = started.CreateObjectSpace().Session.FindObject<Agency>(new BinaryOperator("Name", "Equifax Information Services LLC"));
+            Assert.Equal("Atlanta", equifax.City);
+            MainForm form = new MainForm(started);
+            form.Classes.SelectedItem = typeof(Agency);
+            Assert.Equal(3, ((DevExpress.ExpressApp.Win.Editors.GridListEditor)form.View.Editor).GridView.Grid.Rows.Count);
+            form.Dispose();
+        }
+
+        [Fact]
+        public void J5_NewIsRefusedAtTheFifthClient() {
+            TestApplication application = new TestApplication(TestData.NewFile());
+            ListView view = application.ShowListView(typeof(Individual));
+            Control control = view.Control;
+            for(int i = 0; i < 4; i++) application.Run("New", view);
+            Assert.Empty(application.Messages);
+            application.Run("New", view);
+            Assert.Equal(new string[] { " The TorbeTec Version Only Allows for up to 4 Users " }, application.Messages.ToArray());
+            Assert.Equal(4, view.ObjectSpace.CreateCollection(typeof(Individual)).Count);
+        }
+
+        [Fact]
+        public void J2_J3_ClientMadeWithNewIsEditedSavedAndFoundAfterRestart() {
+            string file = TestData.NewFile();
+            TestApplication application = new TestApplication(file);
+            ListView view = application.ShowListView(typeof(Individual));
+            Control control = view.Control;
+            application.Run("New", view);
+            Individual client = (Individual)view.CurrentObject;
+            ObjectEditWrapper wrapper = new ObjectEditWrapper(view.ObjectSpace, client);
+            PropertyDescriptorCollection properties = wrapper.GetProperties();
+            properties["LastName"].SetValue(wrapper, "Doe");
+            properties["FirstName"].SetValue(wrapper, "Jane");
+            properties["MiddleName"].SetValue(wrapper, "Q");
+            properties["City"].SetValue(wrapper, "Austin");
+            properties["State"].SetValue(wrapper, "TX");
+            properties["Zip"].SetValue(wrapper, "78701");
+            properties["FullName"].SetValue(wrapper, "");
+            properties["DisplayName"].SetValue(wrapper, "");
+            properties["DisplayAddress"].SetValue(wrapper, "");
+            properties["SSN"].SetValue(wrapper, "123-45-6789");
+            Assert.Equal(2, client.Tasks.Count);
+            application.Run("Save", view);
+            Assert.Empty(application.Messages);
+
+            ListView events = application.ShowListView(typeof(Events));
+            control = events.Control;
+            application.Run("New", events);
+            application.Run("Save", events);
+            Assert.Single(application.Messages);
+
+            TestApplication restarted = new TestApplication(file);
+            Individual loaded = restarted.CreateObjectSpace().Session.FindObject<Individual>(new BinaryOperator("SSN", "123-45-6789"));
+            Assert.Equal("Doe , Jane,Q", loaded.FullName);
+            Assert.Equal("Jane Q Doe", loaded.DisplayName);
+            Assert.Equal("Austin,TX 78701", loaded.DisplayAddress);
+            List<int> due = new List<int>();
+            foreach(Tasks task in loaded.Tasks) due.Add((int)Math.Round((task.DueDate - task.StartDate).TotalDays));
+            due.Sort();
+            Assert.Equal(new int[] { 5, 35 }, due.ToArray());
+        }
+
+        [Fact]
+        public void J6_WebHelpOpensTheBrowserWindowWithItsToolbar() {
+            TestApplication application = new TestApplication(TestData.NewFile());
+            ListView view = application.ShowListView(typeof(Agency));
+            List<string> items = new List<string>();
+            Timer timer = new Timer();
+            timer.Interval = 300;
+            timer.Tick += delegate {
+                foreach(Form form in System.Windows.Forms.Application.OpenForms) {
+                    if(form is WebForm) {
+                        timer.Stop();
+                        items.Add(form.Text);
+                        foreach(Control control in form.Controls) {
+                            ToolStrip strip = control as ToolStrip;
+                            if(strip != null) foreach(ToolStripItem item in strip.Items) items.Add(item.Text);
+                        }
+                        form.Close();
+                        return;
+                    }
+                }
+            };
+            timer.Start();
+            application.Run("Web Help", view);
+            Assert.Empty(application.Messages);
+            Assert.Equal("Web Help", items[0]);
+            foreach(string text in new string[] { "Back", "Forward", "Stop", "Refresh", "Home", "Address", "Go", "Credit Links" }) Assert.Contains(text, items);
+        }
+    }
+}
