@@ -163,7 +163,11 @@ namespace DevExpress.ExpressApp {
             foreach(Type type in persistentTypes) {
                 if(type.IsDefined(typeof(DevExpress.Persistent.Base.DefaultClassOptionsAttribute), true)) result.Add(type);
             }
+            result.Sort(new Comparison<Type>(CompareNames));
             return result;
+        }
+        static int CompareNames(Type x, Type y) {
+            return string.CompareOrdinal(x.Name, y.Name);
         }
         public virtual void HandleException(Exception e) {
             throw e;
