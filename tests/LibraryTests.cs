@@ -97,7 +97,7 @@ namespace TorbeTec.Tests {
             int raised = 0;
             source.ServerExceptionThrown += delegate(object sender, ServerExceptionThrownEventArgs e) { raised++; e.Action = action; };
             source.Apply(CriteriaOperator.Parse("[NoSuchMember] = 1"), null, 0, null, null);
-            Assert.Equal(0, source.Count);
+            Assert.Empty(source);
             Assert.Equal(1, raised);
             action = ServerExceptionThrownAction.Rethrow;
             source.Apply(CriteriaOperator.Parse("[NoSuchMember] = 1"), null, 0, null, null);

@@ -85,7 +85,7 @@ namespace TorbeTec.Tests {
             session.CommitChanges();
             UnitOfWork fresh = new UnitOfWork(TestData.Open(file));
             Assert.Null(fresh.FindObject<Creditors>(null));
-            Assert.Equal(1, fresh.GetObjects(fresh.GetClassInfo(typeof(Creditors)), null, null, 0, true).Count);
+            Assert.Single(fresh.GetObjects(fresh.GetClassInfo(typeof(Creditors)), null, null, 0, true));
             Assert.Equal("Ann", fresh.FindObject<Individual>(new BinaryOperator("LastName", "Smith")).FirstName);
         }
 
@@ -124,7 +124,7 @@ namespace TorbeTec.Tests {
             XPCollection<Creditors> sorted = new XPCollection<Creditors>(fresh, new BinaryOperator(new OperandProperty("Balance"), new OperandValue(4.0), BinaryOperatorType.Greater));
             sorted.Sorting = new SortingCollection(new SortProperty("Balance", SortingDirection.Descending), new SortProperty("CreditorName", SortingDirection.Ascending));
             Assert.Equal(new string[] { "other", "Alpha", "gamma" }, new string[] { sorted[0].CreditorName, sorted[1].CreditorName, sorted[2].CreditorName });
-            Assert.Equal(1, new XPCollection<Creditors>(fresh, CriteriaOperator.Parse("[Individual.Oid] = {" + client.Oid + "} And [Balance] < 5.0")).Count);
+            Assert.Single(new XPCollection<Creditors>(fresh, CriteriaOperator.Parse("[Individual.Oid] = {" + client.Oid + "} And [Balance] < 5.0")));
         }
 
         [Fact]
