@@ -493,7 +493,7 @@ namespace DevExpress.Xpo {
         }
     }
 
-    public static class Res {
+    internal static class Res {
         public static string GetString(string name, params object[] args) {
             string format;
             switch(name) {
