@@ -303,7 +303,8 @@ namespace DevExpress.Xpo {
             ArrayList result = new ArrayList();
             foreach(object theObject in candidates) {
                 if(IsObjectToDelete(theObject)) continue;
-                if(!selectDeleted && GetClassInfo(theObject).IsGCRecordObject && GetClassInfo(theObject).GetMember(GCRecordField.StaticName).GetValue(theObject) != null) continue;
+                GCRecordField gcRecord = GetClassInfo(theObject).GetMember(GCRecordField.StaticName) as GCRecordField;
+                if(!selectDeleted && gcRecord != null && gcRecord.GetValue(theObject) != null) continue;
                 if(Fit(theObject, criteria)) result.Add(theObject);
             }
             Sort(result, classInfo, sorting);

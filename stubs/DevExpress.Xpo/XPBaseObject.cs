@@ -272,7 +272,7 @@ namespace DevExpress.Xpo {
                     string displayable = properties.GetDisplayableProperties();
                     ArrayList names = new ArrayList();
                     if(displayable.Length > 0) names.AddRange(displayable.Split(';'));
-                    else foreach(XPMemberInfo member in provider.ClassInfo.Members) if(member.IsPublic && (member.IsPersistent || member.IsCollection == false && member.ReferenceType != null)) names.Add(member.Name);
+                    else foreach(XPMemberInfo member in provider.ClassInfo.Members) if(member.IsPublic && member.IsPersistent) names.Add(member.Name);
                     foreach(string name in names) {
                         if(provider.ClassInfo.GetMember(name) != null && properties.Find(name, false) == null)
                             properties.Add(new XPMemberDescriptor(provider.Session, provider.ClassInfo, name));
