@@ -15,11 +15,15 @@ namespace TorbeTec.Tests {
                 items[i] = new object();
                 list.Add(items[i]);
             }
-            Assert.Equal(150, list.IndexOf(items[150]));
+            Assert.Equal(199, list.IndexOf(items[199]));
             object inserted = new object();
             list.Insert(10, inserted);
             Assert.Equal(10, list.IndexOf(inserted));
             Assert.Equal(151, list.IndexOf(items[150]));
+            Assert.Equal(152, list.IndexOf(items[151]));
+            list.Remove(items[151]);
+            Assert.Equal(151, list.IndexOf(items[150]));
+            Assert.Equal(152, list.IndexOf(items[152]));
             list.Remove(items[5]);
             Assert.Equal(-1, list.IndexOf(items[5]));
             Assert.Equal(150, list.IndexOf(items[150]));

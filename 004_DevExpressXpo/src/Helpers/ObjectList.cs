@@ -60,7 +60,7 @@ namespace DevExpress.Xpo.Helpers {
 				return -1;
 			}
 			object found = _Index[value];
-			if(found != null && (int)found < firstInvalidIndex)
+			if(found != null && (int)found < firstInvalidIndex && ReferenceEquals(this[(int)found], value))
 				return (int)found;
 			{
 				while(firstInvalidIndex < Count) {
