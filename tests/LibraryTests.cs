@@ -39,6 +39,8 @@ namespace TorbeTec.Tests {
             Assert.Null(Hint("Not [Individual.LastName] = 'x'"));
             Assert.Null(Hint("[Individual.LastName] In ('x', 'y')"));
             Assert.Equal(CriteriaOperator.Parse("Not [Balance] In (1.0, 2.0)"), Hint("Not [Balance] In (1.0, 2.0)"));
+            CriteriaOperator unknownOperand = Hint("Not [Balance] In (1.0, [Individual.Cell])");
+            Assert.Equal("Not ([Balance] In (1.0, null))", unknownOperand.ToString());
         }
 
         [Fact]
@@ -49,6 +51,8 @@ namespace TorbeTec.Tests {
             Assert.Equal(typeof(double), CriteriaTypeResolver.ResolveType(client, new AggregateOperand(new OperandProperty("Creditors"), new OperandProperty("Balance"), Aggregate.Sum, null)));
             Assert.Equal(typeof(int), CriteriaTypeResolver.ResolveType(client, new AggregateOperand(new OperandProperty("Creditors"), null, Aggregate.Count, null)));
             Assert.Equal(typeof(bool), CriteriaTypeResolver.ResolveType(client, new AggregateOperand(new OperandProperty("Creditors"), null, Aggregate.Exists, null)));
+            ArgumentException wrongPath = Assert.Throws<ArgumentException>(delegate { CriteriaTypeResolver.ResolveType(client, new OperandProperty("Nope")); });
+            Assert.Equal("Incorrect path 'Nope' for 'TorbeTec.Module.Individual'.", wrongPath.Message);
         }
 
         static XpoServerModeGridObjectDataSource Source(UnitOfWork session) {
@@ -119,6 +123,31 @@ namespace TorbeTec.Tests {
             view.Properties[1].Name = "Sum";
             Assert.False(view.IsLoaded);
             Assert.Equal(100.0, Convert.ToDouble(((IDictionary)view.Rows[1])["Sum"]));
+        }
+
+        [Fact]
+        public void ViewsGroupAndSortByAReferencesKey() {
+            UnitOfWork session = new UnitOfWork(TestData.Open(null));
+            Individual[] clients = new Individual[] { new Individual(session), new Individual(session) };
+            double[] balances = { 1.0, 2.0, 4.0 };
+            foreach(double balance in balances) {
+                Creditors creditor = new Creditors(session);
+                creditor.Balance = balance;
+                creditor.Individual = clients[balance > 1.0 ? 1 : 0];
+            }
+            session.CommitChanges();
+            XPView grouped = new XPView(session, typeof(Creditors));
+            grouped.Properties.Add(new ViewProperty("Client", SortDirection.None, "[Individual]", true, true));
+            grouped.Properties.Add(new ViewProperty("Total", SortDirection.None, "Sum([Balance])", false, true));
+            Assert.Equal(2, grouped.Count);
+            foreach(IDictionary row in grouped.Rows) {
+                Assert.Equal(row["Client"] == clients[0] ? 1.0 : 6.0, Convert.ToDouble(row["Total"]));
+            }
+            XPView sorted = new XPView(session, typeof(Creditors));
+            sorted.Properties.Add(new ViewProperty("Client", SortDirection.Descending, "[Individual]", false, true));
+            Guid first = ((Individual)((IDictionary)sorted.Rows[0])["Client"]).Oid;
+            Guid last = ((Individual)((IDictionary)sorted.Rows[2])["Client"]).Oid;
+            Assert.True(first.CompareTo(last) > 0);
         }
 
         [Fact]

@@ -89,6 +89,69 @@ namespace TorbeTec.Tests {
             Assert.Equal("Ann", fresh.FindObject<Individual>(new BinaryOperator("LastName", "Smith")).FirstName);
         }
 
+        public class Invoice : XPBaseObject {
+            [Key(true)]
+            public int Id;
+            public Invoice(Session session) : base(session) { }
+            [Association("Invoice-Courses")]
+            public XPCollection<Course> Courses { get { return GetCollection<Course>("Courses"); } }
+        }
+        public class InvoiceLine : XPBaseObject {
+            [Key(true)]
+            public int Id;
+            public Invoice Invoice;
+            public InvoiceLine(Session session) : base(session) { }
+        }
+        public class Course : XPBaseObject {
+            [Key(true)]
+            public int Id;
+            public Course(Session session) : base(session) { }
+            [Association("Invoice-Courses")]
+            public XPCollection<Invoice> Invoices { get { return GetCollection<Invoice>("Invoices"); } }
+        }
+
+        [Fact]
+        public void IdentityKeysMadeByInsertsAreStoredByTheReferencesOfTheSameCommit() {
+            string file = TestData.NewFile();
+            UnitOfWork session = new UnitOfWork(TestData.Open(file));
+            new Invoice(session);
+            Invoice invoice = new Invoice(session);
+            InvoiceLine line = new InvoiceLine(session);
+            line.Invoice = invoice;
+            Course course = new Course(session);
+            invoice.Courses.Add(course);
+            session.CommitChanges();
+            UnitOfWork fresh = new UnitOfWork(TestData.Open(file));
+            Invoice loaded = fresh.FindObject<InvoiceLine>(null).Invoice;
+            Assert.Equal(invoice.Id, loaded.Id);
+            Assert.Equal(course.Id, loaded.Courses[0].Id);
+            Assert.Same(loaded, loaded.Courses[0].Invoices[0]);
+        }
+
+        public class Tag : XPBaseObject {
+            [Key(true)]
+            public Guid Oid;
+            public string Name;
+            public Tag(Session session) : base(session) { }
+            public override bool Equals(object obj) {
+                Tag other = obj as Tag;
+                return other != null && other.Name == Name;
+            }
+            public override int GetHashCode() {
+                return Name == null ? 0 : Name.GetHashCode();
+            }
+        }
+
+        [Fact]
+        public void ObjectsWithTheirOwnEqualsAreTrackedByReference() {
+            UnitOfWork session = new UnitOfWork(TestData.Open(null));
+            Tag tag = new Tag(session);
+            tag.Name = "red";
+            Assert.True(session.IsNewObject(tag));
+            session.CommitChanges();
+            Assert.Equal("red", new UnitOfWork(session.DataLayer).FindObject<Tag>(new BinaryOperator("Name", "red")).Name);
+        }
+
         [Fact]
         public void SaveOrderBreaksReferenceCycles() {
             UnitOfWork session = new UnitOfWork(TestData.Open(null));

@@ -4,6 +4,7 @@
 using System;
 using System.Collections;
 using DevExpress.Data.Filtering;
+using DevExpress.Xpo.Helpers;
 using DevExpress.Xpo.Metadata;
 using DevExpress.Xpo.Metadata.Helpers;
 
@@ -100,6 +101,7 @@ namespace DevExpress.Xpo.Generators {
     public class BatchWideDataHolder {
         ArrayList insertedObjects = new ArrayList();
         ArrayList deletedObjects = new ArrayList();
+        SillyObjectDictionary identityParameters = new SillyObjectDictionary();
         public IEnumerable InsertedObjects { get { return insertedObjects; } }
         public IEnumerable DeletedObjects { get { return deletedObjects; } }
         public bool IsObjectAlreadyInserted(object theObject) {
@@ -111,6 +113,23 @@ namespace DevExpress.Xpo.Generators {
         public void RegisterDeletedObject(object theObject) {
             deletedObjects.Add(theObject);
         }
+        /// <summary>
+        /// The parameter that the insert of an object with an identity key fills with the key it
+        /// makes, so that the later statements of the batch store that key; null for other objects.
+        /// </summary>
+        public OperandValue GetIdentityParameter(object theObject) {
+            return (OperandValue)identityParameters[theObject];
+        }
+        internal OperandValue CreateIdentityParameter(object theObject) {
+            OperandValue parameter = new OperandValue();
+            identityParameters[theObject] = parameter;
+            return parameter;
+        }
+        /// <summary>The key of an object, or its identity parameter while the batch has not made it.</summary>
+        internal object GetKey(XPClassInfo classInfo, object theObject) {
+            object parameter = identityParameters[theObject];
+            return parameter != null ? parameter : classInfo.GetId(theObject);
+        }
     }
 
     public static class BaseObjectQueryGenerator {
@@ -118,19 +137,19 @@ namespace DevExpress.Xpo.Generators {
             return new BinaryOperator(new OperandProperty(lockField.MappingField), new OperandValue(version), BinaryOperatorType.Equal);
         }
         /// <summary>
-        /// The value stored for a member: a reference becomes the key of the referenced object and
-        /// an enum its number.
+        /// The value stored for a member: a reference becomes the key of the referenced object (the
+        /// identity parameter of one inserted in the batch) and an enum its number.
         /// </summary>
-        public static object GetStoredValue(XPMemberInfo member, object theObject) {
+        public static object GetStoredValue(BatchWideDataHolder batchWideData, XPMemberInfo member, object theObject) {
             object value = member.GetValue(theObject);
             if(value == null) return null;
-            if(member.ReferenceType != null) return member.ReferenceType.GetId(value);
+            if(member.ReferenceType != null) return batchWideData.GetKey(member.ReferenceType, value);
             if(value is Enum) return Convert.ToInt32(value);
             return value;
         }
-        internal static void FillValues(ModificationStatement statement, object theObject, MemberInfoCollection properties) {
+        internal static void FillValues(BatchWideDataHolder batchWideData, ModificationStatement statement, object theObject, MemberInfoCollection properties) {
             foreach(XPMemberInfo member in properties) {
-                statement.AddValue(member.MappingField, GetStoredValue(member, theObject));
+                statement.AddValue(member.MappingField, GetStoredValue(batchWideData, member, theObject));
             }
         }
     }
@@ -145,8 +164,8 @@ namespace DevExpress.Xpo.Generators {
                 if(key.IsIdentity && ReferenceEquals(member, key)) continue;
                 values.Add(member);
             }
-            BaseObjectQueryGenerator.FillValues(statement, theObject, values);
-            if(key.IsIdentity) statement.IdentityParameter = key.MappingField;
+            BaseObjectQueryGenerator.FillValues(batchWideData, statement, theObject, values);
+            if(key.IsIdentity) statement.IdentityParameter = batchWideData.CreateIdentityParameter(theObject);
             ArrayList result = new ArrayList();
             result.Add(statement);
             return result;
@@ -160,8 +179,8 @@ namespace DevExpress.Xpo.Generators {
         public static ICollection GenerateUpdate(XPDictionary dictionary, BatchWideDataHolder batchWideData, object theObject, MemberInfoCollection properties, CriteriaOperator additionalCriteria, CriteriaOperator lockingCriteria) {
             XPClassInfo classInfo = dictionary.GetClassInfo(theObject);
             CriteriaOperator condition = GroupOperator.Combine(GroupOperatorType.And, additionalCriteria, lockingCriteria);
-            UpdateStatement statement = new UpdateStatement(classInfo, classInfo.GetId(theObject), condition);
-            BaseObjectQueryGenerator.FillValues(statement, theObject, properties);
+            UpdateStatement statement = new UpdateStatement(classInfo, batchWideData.GetKey(classInfo, theObject), condition);
+            BaseObjectQueryGenerator.FillValues(batchWideData, statement, theObject, properties);
             ArrayList result = new ArrayList();
             result.Add(statement);
             return result;

@@ -81,7 +81,9 @@ namespace DevExpress.Xpo {
         void Write() {
             if(fileName != null) data.WriteXml(fileName, XmlWriteMode.WriteSchema);
         }
+        /// <summary>A value as stored: the key that an identity parameter holds, and DBNull for null.</summary>
         static object ToDb(object value) {
+            if(value is OperandValue) value = ((OperandValue)value).Value;
             return value == null ? DBNull.Value : value;
         }
         public ModificationResult ModifyData(params ModificationStatement[] statements) {
@@ -94,17 +96,19 @@ namespace DevExpress.Xpo {
                         DataRow row = table.NewRow();
                         for(int i = 0; i < statement.Columns.Count; i++) row[(string)statement.Columns[i]] = ToDb(statement.Values[i]);
                         if(insert.IdentityParameter != null) {
+                            string keyColumn = statement.ClassInfo.KeyProperty.MappingField;
                             int next = 1;
-                            foreach(DataRow other in table.Rows) next = Math.Max(next, (int)other[(string)insert.IdentityParameter] + 1);
-                            row[(string)insert.IdentityParameter] = next;
-                            identities.Add(new OperandValue(next));
+                            foreach(DataRow other in table.Rows) next = Math.Max(next, (int)other[keyColumn] + 1);
+                            row[keyColumn] = next;
+                            ((OperandValue)insert.IdentityParameter).Value = next;
+                            identities.Add(insert.IdentityParameter);
                         }
                         table.Rows.Add(row);
                         continue;
                     }
                     UpdateStatement update = statement as UpdateStatement;
                     if(update != null) {
-                        DataRow row = FindRow(table, statement.ClassInfo.KeyProperty.MappingField, update.Key);
+                        DataRow row = FindRow(table, statement.ClassInfo.KeyProperty.MappingField, ToDb(update.Key));
                         if(row == null || !new ExpressionEvaluatorCore(true).Fit(new EvaluatorContext(new RowDescriptor(), row), update.Condition))
                             throw new LockingException();
                         for(int i = 0; i < statement.Columns.Count; i++) row[(string)statement.Columns[i]] = ToDb(statement.Values[i]);

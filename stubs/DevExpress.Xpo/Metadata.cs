@@ -215,7 +215,7 @@ namespace DevExpress.Xpo.Metadata.Helpers {
             foreach(string part in path.Split('.')) {
                 XPMemberInfo member = current == null ? null : current.FindMember(part);
                 if(member == null)
-                    throw new ArgumentException(Res.GetString("MetaData_IncorrectPath", path, classInfo.FullName));
+                    throw new ArgumentException(Res.GetString("MetaData_IncorrectPath", classInfo.FullName, path));
                 Add(member);
                 current = member.IsCollection ? member.CollectionElementType : member.ReferenceType;
             }

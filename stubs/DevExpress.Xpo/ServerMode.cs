@@ -202,7 +202,10 @@ namespace DevExpress.Xpo {
         internal void ClearProps() {
             rows = null;
         }
-        /// <summary>Fetched columns give values, grouped columns group, and sorted columns sort.</summary>
+        /// <summary>
+        /// Fetched columns give values, grouped columns group, and sorted columns sort. A reference
+        /// column gives the object that its key names.
+        /// </summary>
         public IList Rows {
             get {
                 if(rows == null) {
@@ -216,11 +219,18 @@ namespace DevExpress.Xpo {
                             sorting.Add(new SortProperty(CriteriaOperator.ToString(property.Property), property.Sorting == SortDirection.Descending ? SortingDirection.Descending : SortingDirection.Ascending));
                     }
                     IList data = session.SelectData(classInfo, columns, criteria, groups, null, false, 0, sorting);
+                    XPClassInfo[] references = new XPClassInfo[properties.Count];
+                    for(int i = 0; i < properties.Count; i++) {
+                        OperandProperty column = properties[i].Property as OperandProperty;
+                        XPMemberInfo member = ReferenceEquals(column, null) ? null : classInfo.GetMember(column.PropertyName);
+                        if(member != null) references[i] = member.ReferenceType;
+                    }
                     ArrayList result = new ArrayList();
                     foreach(object[] row in data) {
                         Hashtable values = new Hashtable();
                         for(int i = 0; i < properties.Count; i++) {
-                            if(properties[i].Fetch) values[properties[i].Name] = row[i];
+                            if(!properties[i].Fetch) continue;
+                            values[properties[i].Name] = references[i] != null && row[i] != null ? session.GetObjectByKey(references[i], row[i]) : row[i];
                         }
                         result.Add(values);
                     }

@@ -42,7 +42,7 @@ namespace DevExpress.Xpo {
         IDataLayer dataLayer;
         SessionCache cache;
         ArrayList objectsToSave = new ArrayList();
-        Hashtable newObjects = new Hashtable();
+        SillyObjectDictionary newObjects = new SillyObjectDictionary();
         ArrayList objectsToDelete = new ArrayList();
         int loading;
         int changeStamp;
@@ -97,6 +97,18 @@ namespace DevExpress.Xpo {
         }
 
         #region tracking
+        /// <summary>Objects are tracked by reference, whatever their own Equals says.</summary>
+        static bool ContainsObject(IList list, object theObject) {
+            foreach(object item in list) {
+                if(ReferenceEquals(item, theObject)) return true;
+            }
+            return false;
+        }
+        static void RemoveObject(IList list, object theObject) {
+            for(int i = list.Count - 1; i >= 0; i--) {
+                if(ReferenceEquals(list[i], theObject)) list.RemoveAt(i);
+            }
+        }
         internal void RegisterNewObject(object theObject) {
             newObjects[theObject] = theObject;
             objectsToSave.Add(theObject);
@@ -104,7 +116,7 @@ namespace DevExpress.Xpo {
         }
         internal void MarkObjectChanged(object theObject) {
             changeStamp++;
-            if(IsObjectsLoading || objectsToSave.Contains(theObject) || !TracksChanges) return;
+            if(IsObjectsLoading || ContainsObject(objectsToSave, theObject) || !TracksChanges) return;
             objectsToSave.Add(theObject);
         }
         protected virtual bool TracksChanges { get { return false; } }
@@ -112,10 +124,10 @@ namespace DevExpress.Xpo {
             return newObjects.ContainsKey(theObject);
         }
         public bool IsObjectToDelete(object theObject) {
-            return objectsToDelete.Contains(theObject);
+            return ContainsObject(objectsToDelete, theObject);
         }
         public bool IsObjectToSave(object theObject) {
-            return objectsToSave.Contains(theObject);
+            return ContainsObject(objectsToSave, theObject);
         }
         public IEnumerable GetObjectsToSave() {
             return new ArrayList(objectsToSave);
@@ -152,7 +164,7 @@ namespace DevExpress.Xpo {
 
         #region saving
         public virtual void Save(object theObject) {
-            if(!objectsToSave.Contains(theObject)) objectsToSave.Add(theObject);
+            if(!ContainsObject(objectsToSave, theObject)) objectsToSave.Add(theObject);
             if(!TracksChanges) Flush();
         }
         public virtual void Delete(object theObject) {
@@ -160,11 +172,11 @@ namespace DevExpress.Xpo {
             changeStamp++;
             if(IsNewObject(theObject)) {
                 newObjects.Remove(theObject);
-                objectsToSave.Remove(theObject);
+                RemoveObject(objectsToSave, theObject);
             } else if(ci.IsGCRecordObject) {
                 ci.GetMember(GCRecordField.StaticName).SetValue(theObject, new Random().Next(1, int.MaxValue));
-                if(!objectsToSave.Contains(theObject)) objectsToSave.Add(theObject);
-            } else if(!objectsToDelete.Contains(theObject)) {
+                if(!ContainsObject(objectsToSave, theObject)) objectsToSave.Add(theObject);
+            } else if(!ContainsObject(objectsToDelete, theObject)) {
                 objectsToDelete.Add(theObject);
             }
             if(!TracksChanges) Flush();
@@ -284,7 +296,7 @@ namespace DevExpress.Xpo {
         /// </summary>
         public ICollection GetObjects(XPClassInfo classInfo, CriteriaOperator criteria, SortingCollection sorting, int topSelectedRecords, bool selectDeleted) {
             ArrayList candidates = new ArrayList();
-            Hashtable seen = new Hashtable();
+            Hashtable seen = new SillyObjectDictionary();
             foreach(XPClassInfo stored in GetStoredClasses(classInfo)) {
                 foreach(IDictionary row in DataLayer.SelectRows(stored.TableName)) {
                     object theObject = Load(stored, row);
@@ -345,6 +357,11 @@ namespace DevExpress.Xpo {
                 return group.Count == 0 ? null : objects.GetCollectionContexts(group[0], collectionName);
             }
         }
+        /// <summary>A persistent object as its key, as the data layer stores a reference; other values as they are.</summary>
+        object ToKey(object value) {
+            XPClassInfo ci = value == null ? null : Dictionary.QueryClassInfo(value.GetType());
+            return ci == null ? value : ci.GetId(value);
+        }
         static bool HasTopLevelAggregate(CriteriaOperatorCollection properties) {
             foreach(CriteriaOperator property in properties) {
                 AggregateOperand aggregate = property as AggregateOperand;
@@ -355,6 +372,7 @@ namespace DevExpress.Xpo {
         /// <summary>
         /// One row of values per object, or per group of objects with equal group values, in which
         /// top-level aggregates run over the group. Sort names are criteria text such as "[Name]".
+        /// References group, sort and come back as their keys.
         /// </summary>
         public IList SelectData(XPClassInfo classInfo, CriteriaOperatorCollection properties, CriteriaOperator criteria, CriteriaOperatorCollection groupProperties, CriteriaOperator groupCriteria, bool selectDeleted, int topSelectedRecords, SortingCollection sorting) {
             ICollection objects = GetObjects(classInfo, criteria, null, 0, selectDeleted);
@@ -364,7 +382,7 @@ namespace DevExpress.Xpo {
                 Hashtable byValues = new Hashtable();
                 foreach(object theObject in objects) {
                     System.Text.StringBuilder key = new System.Text.StringBuilder();
-                    foreach(CriteriaOperator property in groupProperties) key.Append(Convert.ToString(Evaluate(theObject, property), System.Globalization.CultureInfo.InvariantCulture)).Append('\u0001');
+                    foreach(CriteriaOperator property in groupProperties) key.Append(Convert.ToString(ToKey(Evaluate(theObject, property)), System.Globalization.CultureInfo.InvariantCulture)).Append('\u0001');
                     ArrayList group = (ArrayList)byValues[key.ToString()];
                     if(group == null) {
                         group = new ArrayList();
@@ -384,22 +402,24 @@ namespace DevExpress.Xpo {
             foreach(ArrayList group in groups) {
                 if(evaluator.Fit(new EvaluatorContext(descriptor, group), groupCriteria)) kept.Add(group);
             }
-            if(sorting != null && sorting.Count > 0) kept.Sort(new GroupComparer(evaluator, descriptor, sorting));
+            if(sorting != null && sorting.Count > 0) kept.Sort(new GroupComparer(this, evaluator, descriptor, sorting));
             ArrayList result = new ArrayList();
             foreach(ArrayList group in kept) {
                 object[] row = new object[properties.Count];
-                for(int i = 0; i < properties.Count; i++) row[i] = evaluator.Evaluate(new EvaluatorContext(descriptor, group), properties[i]);
+                for(int i = 0; i < properties.Count; i++) row[i] = ToKey(evaluator.Evaluate(new EvaluatorContext(descriptor, group), properties[i]));
                 result.Add(row);
                 if(topSelectedRecords > 0 && result.Count == topSelectedRecords) break;
             }
             return result;
         }
         sealed class GroupComparer : IComparer {
+            Session session;
             ExpressionEvaluatorCore evaluator;
             EvaluatorContextDescriptor descriptor;
             ArrayList expressions = new ArrayList();
             ArrayList descending = new ArrayList();
-            public GroupComparer(ExpressionEvaluatorCore evaluator, EvaluatorContextDescriptor descriptor, SortingCollection sorting) {
+            public GroupComparer(Session session, ExpressionEvaluatorCore evaluator, EvaluatorContextDescriptor descriptor, SortingCollection sorting) {
+                this.session = session;
                 this.evaluator = evaluator;
                 this.descriptor = descriptor;
                 foreach(SortProperty property in sorting) {
@@ -410,8 +430,8 @@ namespace DevExpress.Xpo {
             }
             public int Compare(object x, object y) {
                 for(int i = 0; i < expressions.Count; i++) {
-                    object a = evaluator.Evaluate(new EvaluatorContext(descriptor, x), (CriteriaOperator)expressions[i]);
-                    object b = evaluator.Evaluate(new EvaluatorContext(descriptor, y), (CriteriaOperator)expressions[i]);
+                    object a = session.ToKey(evaluator.Evaluate(new EvaluatorContext(descriptor, x), (CriteriaOperator)expressions[i]));
+                    object b = session.ToKey(evaluator.Evaluate(new EvaluatorContext(descriptor, y), (CriteriaOperator)expressions[i]));
                     int result = a == null ? (b == null ? 0 : -1) : (b == null ? 1 : ExpressionEvaluatorCore.Compare(a, b, false));
                     if(result != 0) return (bool)descending[i] ? -result : result;
                 }

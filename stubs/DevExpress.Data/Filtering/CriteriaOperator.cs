@@ -130,6 +130,8 @@ namespace DevExpress.Data.Filtering {
         public void Add(CriteriaOperator item) {
             List.Add(item);
         }
+        /// <summary>A null operand is kept, as an unknown operand of an In operator is.</summary>
+        protected override void OnValidate(object value) { }
         public CriteriaOperator this[int index] { get { return (CriteriaOperator)List[index]; } }
         public CriteriaOperatorCollection CloneAll() {
             CriteriaOperatorCollection result = new CriteriaOperatorCollection();
