@@ -2,12 +2,17 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Drawing.Design;
+using System.IO;
 using System.Windows.Forms;
+using System.Windows.Forms.Design;
 using DevExpress.Data.Filtering;
 using DevExpress.ExpressApp;
 using DevExpress.ExpressApp.Actions;
+using DevExpress.ExpressApp.FileAttachments.Win;
 using DevExpress.ExpressApp.Reports;
 using DevExpress.ExpressApp.Win;
+using DevExpress.ExpressApp.Win.Editors;
 using DevExpress.Xpo;
 using TorbeTec.Module;
 using Xunit;
@@ -118,6 +123,109 @@ namespace TorbeTec.Tests {
             foreach(Tasks task in loaded.Tasks) due.Add((int)Math.Round((task.DueDate - task.StartDate).TotalDays));
             due.Sort();
             Assert.Equal(new int[] { 5, 35 }, due.ToArray());
+        }
+
+        /// <summary>Picks the last item of the drop-down list that shows the text, as a click would.</summary>
+        class Picker : IServiceProvider, IWindowsFormsEditorService {
+            string text;
+            public List<string> Shown = new List<string>();
+            public Picker(string text) { this.text = text; }
+            public object GetService(Type serviceType) { return this; }
+            public void DropDownControl(Control control) {
+                ListBox list = (ListBox)control;
+                foreach(object item in list.Items) Shown.Add(item.ToString());
+                list.SelectedIndex = Shown.LastIndexOf(text);
+            }
+            public void CloseDropDown() { }
+            public DialogResult ShowDialog(Form dialog) { return DialogResult.None; }
+        }
+        static MainForm Show(TestApplication application, Type type) {
+            MainForm form = new MainForm(application);
+            form.Show();
+            form.Classes.SelectedItem = type;
+            return form;
+        }
+        /// <summary>Reads or writes a member of the pane's object as the PropertyGrid does, through its owner.</summary>
+        static object Edit(PropertyGrid pane, string name, object value, bool write) {
+            ICustomTypeDescriptor wrapper = (ICustomTypeDescriptor)pane.SelectedObject;
+            PropertyDescriptor property = wrapper.GetProperties()[name];
+            object owner = wrapper.GetPropertyOwner(property);
+            if(write) property.SetValue(owner, value);
+            return property.GetValue(owner);
+        }
+        static object Pick(PropertyGrid pane, string name, Picker picker) {
+            ICustomTypeDescriptor wrapper = (ICustomTypeDescriptor)pane.SelectedObject;
+            UITypeEditor editor = (UITypeEditor)wrapper.GetProperties()[name].GetEditor(typeof(UITypeEditor));
+            return Edit(pane, name, editor.EditValue(null, picker, null), true);
+        }
+        static SimpleAction PageAction(TabPage page, string caption) {
+            foreach(Control control in page.Controls) {
+                foreach(Control button in control.Controls) if(button.Text == caption) return (SimpleAction)button.Tag;
+            }
+            return null;
+        }
+        static void Run(SimpleAction action) {
+            action.DoExecute(action.Controller.Frame.View.SelectedObjects);
+        }
+        static TabPage Open(MainForm form, string collection) {
+            foreach(TabPage page in form.Collections.TabPages) if(page.Text == collection) form.Collections.SelectedTab = page;
+            return form.Collections.SelectedTab;
+        }
+
+        [Fact]
+        public void PaneReadsAndWritesTheCurrentObjectAndSaveShowsItInTheList() {
+            TestApplication application = new TestApplication(TestData.NewFile());
+            MainForm form = Show(application, typeof(Agency));
+            DataGridView grid = ((GridListEditor)form.View.Editor).GridView.Grid;
+            grid.CurrentCell = grid.Rows[1].Cells[0];
+            Assert.Equal("Experian", Edit(form.Pane, "Name", null, false));
+            Edit(form.Pane, "Name", "Experian Inc", true);
+            Assert.Equal("Experian Inc", ((Agency)form.View.CurrentObject).Name);
+            bool redrawn = false;
+            grid.Invalidated += delegate { redrawn = true; };
+            application.Run("Save", form.View);
+            Assert.True(redrawn);
+            Assert.Equal("Experian Inc", grid.Rows[1].Cells["Name"].Value);
+            form.Dispose();
+        }
+
+        [Fact]
+        public void ReferencesArePickedByNameAndTheItemPickedIsSet() {
+            TestApplication application = new TestApplication(TestData.NewFile());
+            MainForm form = Show(application, typeof(CreditScores));
+            application.Run("New", form.View);
+            Picker picker = new Picker("TransUnion Consumer Solutions");
+            Assert.Equal("TransUnion Consumer Solutions", ((Agency)Pick(form.Pane, "Agency", picker)).Name);
+            Assert.Equal(new string[] { "", "Equifax Information Services LLC", "Experian", "TransUnion Consumer Solutions" }, picker.Shown.ToArray());
+            Assert.Equal("Experian", ((Agency)Pick(form.Pane, "Agency", new Picker("Experian"))).Name);
+            Individual first = new Individual(form.View.ObjectSpace.Session);
+            Individual second = new Individual(form.View.ObjectSpace.Session);
+            first.LastName = second.LastName = "Doe";
+            Assert.Same(second, Pick(form.Pane, "Individual", new Picker("Doe")));
+            form.Dispose();
+        }
+
+        [Fact]
+        public void ClientCollectionsOpenAsNestedListsWithTheirItemsActions() {
+            string file = TestData.NewFile();
+            TestApplication application = new TestApplication(file);
+            MainForm form = Show(application, typeof(Individual));
+            application.Run("New", form.View);
+            Individual client = (Individual)form.View.CurrentObject;
+            Assert.Equal(8, form.Collections.TabPages.Count);
+            Assert.Equal(2, ((ListView)PageAction(Open(form, "Tasks"), "New").Controller.Frame.View).CollectionSource.Count);
+            TabPage docs = Open(form, "Docs");
+            Run(PageAction(docs, "New"));
+            Documents document = client.Docs[0];
+            Assert.NotNull(PageAction(docs, "Save File"));
+            string source = Path.GetTempFileName();
+            File.WriteAllBytes(source, new byte[] { 1, 2, 3 });
+            ((FileAttachmentController)PageAction(docs, "Attach File").Controller).LoadFile(document, source);
+            Run(PageAction(docs, "Save"));
+            form.Dispose();
+            Individual loaded = new TestApplication(file).CreateObjectSpace().Session.FindObject<Individual>(null);
+            Assert.Equal(new byte[] { 1, 2, 3 }, loaded.Docs[0].File.Content);
+            Assert.Equal(2, loaded.Tasks.Count);
         }
 
         [Fact]

@@ -18,6 +18,7 @@ namespace TorbeTec.Tests {
             public List<Window> Windows = new List<Window>();
             public CapturingStrategy(XafApplication application) : base(application) { }
             protected override void ShowForm(Form form, Window window) {
+                form.Show();
                 Forms.Add(form);
                 Windows.Add(window);
             }

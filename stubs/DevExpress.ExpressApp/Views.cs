@@ -209,14 +209,16 @@ namespace DevExpress.ExpressApp.SystemModule {
         public Type ObjectType { get { return objectType; } }
     }
 
-    /// <summary>New: raises QueryNewObject, then creates an object of the list's class.</summary>
+    /// <summary>
+    /// New: raises QueryNewObject, then creates an object of the list's class. In a nested list the
+    /// object is added to the owner's collection.
+    /// </summary>
     public class NewObjectViewController : ViewController {
         IContainer components = new Container();
         SimpleAction newAction;
         public event EventHandler<QueryNewObjectEventArgs> QueryNewObject;
         public NewObjectViewController() {
             TargetViewType = ViewType.ListView;
-            TargetViewNesting = Nesting.Root;
             newAction = new SimpleAction(components);
             newAction.Id = "New";
             newAction.Caption = "New";
@@ -227,17 +229,20 @@ namespace DevExpress.ExpressApp.SystemModule {
         void newAction_Execute(object sender, SimpleActionExecuteEventArgs e) {
             if(QueryNewObject != null) QueryNewObject(this, new QueryNewObjectEventArgs(View.ObjectType));
             object obj = ObjectSpace.CreateObject(View.ObjectType);
+            if(!View.IsRoot) ((ListView)View).CollectionSource.Add(obj);
             ((ListView)View).Refresh(obj);
         }
     }
 
-    /// <summary>Save commits the view's object space; Delete deletes the selection and commits.</summary>
+    /// <summary>
+    /// Save commits the view's object space; Delete deletes the selection and commits. A list
+    /// shows its objects again after either.
+    /// </summary>
     public class ModificationsController : ViewController {
         IContainer components = new Container();
         SimpleAction saveAction;
         SimpleAction deleteAction;
         public ModificationsController() {
-            TargetViewNesting = Nesting.Root;
             saveAction = new SimpleAction(components);
             saveAction.Id = "Save";
             saveAction.Caption = "Save";
@@ -251,6 +256,8 @@ namespace DevExpress.ExpressApp.SystemModule {
         void saveAction_Execute(object sender, SimpleActionExecuteEventArgs e) {
             foreach(object obj in e.SelectedObjects) ObjectSpace.SetModified(obj);
             ObjectSpace.CommitChanges();
+            ListView list = View as ListView;
+            if(list != null) list.Refresh(e.SelectedObjects.Count > 0 ? e.SelectedObjects[0] : null);
         }
         void deleteAction_Execute(object sender, SimpleActionExecuteEventArgs e) {
             foreach(object obj in new ArrayList(e.SelectedObjects)) ObjectSpace.Delete(obj);

@@ -6,9 +6,12 @@ using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
+using System.Drawing.Design;
 using System.Windows.Forms;
+using System.Windows.Forms.Design;
 using DevExpress.ExpressApp.Actions;
 using DevExpress.ExpressApp.Editors;
+using DevExpress.ExpressApp.Win.Editors;
 using DevExpress.Xpo;
 using DevExpress.Xpo.Metadata;
 using DevExpress.XtraGrid.Views.Grid;
@@ -58,29 +61,37 @@ namespace DevExpress.ExpressApp.Win {
 
     /// <summary>
     /// The classes on the left, the chosen class's objects in the middle, the current object's
-    /// members on the right, and a button for each active action on top.
+    /// members on the right, and a button for each active action on top. Under the list, a tab for
+    /// each association collection of the current object opens a nested list view in a frame of
+    /// its own, with its buttons and a pane for its current item.
     /// </summary>
     public class MainForm : Form {
         WinApplication application;
         ListBox classes = new ListBox();
         Panel center = new Panel();
+        TabControl collections = new TabControl();
         PropertyGrid properties = new PropertyGrid();
         FlowLayoutPanel buttons = new FlowLayoutPanel();
         ListView view;
+        object owner;
         public MainForm(WinApplication application) {
             this.application = application;
             Text = "Back end";
-            Width = 1100;
-            Height = 650;
+            Width = 1200;
+            Height = 700;
             classes.Dock = DockStyle.Left;
             classes.Width = 180;
             classes.DisplayMember = "Name";
             center.Dock = DockStyle.Fill;
+            collections.Dock = DockStyle.Bottom;
+            collections.Height = 300;
+            collections.SelectedIndexChanged += new EventHandler(collections_SelectedIndexChanged);
             properties.Dock = DockStyle.Right;
             properties.Width = 360;
             buttons.Dock = DockStyle.Top;
             buttons.Height = 34;
             Controls.Add(center);
+            Controls.Add(collections);
             Controls.Add(properties);
             Controls.Add(classes);
             Controls.Add(buttons);
@@ -90,6 +101,8 @@ namespace DevExpress.ExpressApp.Win {
         }
         public ListView View { get { return view; } }
         public ListBox Classes { get { return classes; } }
+        public PropertyGrid Pane { get { return properties; } }
+        public TabControl Collections { get { return collections; } }
         void classes_SelectedIndexChanged(object sender, EventArgs e) {
             view = application.ShowListView((Type)classes.SelectedItem);
             center.Controls.Clear();
@@ -97,30 +110,81 @@ namespace DevExpress.ExpressApp.Win {
             list.Dock = DockStyle.Fill;
             center.Controls.Add(list);
             view.Editor.SelectionChanged += new EventHandler(Editor_SelectionChanged);
-            buttons.Controls.Clear();
-            foreach(SimpleAction action in application.MainWindow.GetActiveActions()) {
+            AddButtons(buttons, application.MainWindow);
+            owner = null;
+            Editor_SelectionChanged(null, EventArgs.Empty);
+        }
+        void AddButtons(FlowLayoutPanel panel, Frame frame) {
+            panel.Controls.Clear();
+            foreach(SimpleAction action in frame.GetActiveActions()) {
                 Button button = new Button();
                 button.Text = action.Caption;
                 button.AutoSize = true;
                 button.Tag = action;
                 button.Click += new EventHandler(button_Click);
-                buttons.Controls.Add(button);
+                panel.Controls.Add(button);
             }
-            Editor_SelectionChanged(null, EventArgs.Empty);
         }
+        /// <summary>Runs the action on the selection of its frame's view, then shows the panes' values again.</summary>
         void button_Click(object sender, EventArgs e) {
-            ((SimpleAction)((Button)sender).Tag).DoExecute(view.SelectedObjects);
-            properties.Refresh();
+            SimpleAction action = (SimpleAction)((Button)sender).Tag;
+            action.DoExecute(action.Controller.Frame.View.SelectedObjects);
+            foreach(Control control in ((Button)sender).Parent.Parent.Controls) {
+                if(control is PropertyGrid) control.Refresh();
+            }
         }
         void Editor_SelectionChanged(object sender, EventArgs e) {
             object current = view.CurrentObject;
             properties.SelectedObject = current == null ? null : new ObjectEditWrapper(view.ObjectSpace, current);
+            if(current == null || !ReferenceEquals(current, owner)) {
+                owner = current;
+                collections.TabPages.Clear();
+                if(current == null) return;
+                foreach(XPMemberInfo member in view.ObjectSpace.Session.GetClassInfo(current).CollectionProperties) {
+                    if(!member.IsAssociation) continue;
+                    TabPage page = new TabPage(member.Name);
+                    page.Tag = member;
+                    collections.TabPages.Add(page);
+                }
+                collections_SelectedIndexChanged(null, EventArgs.Empty);
+            }
+        }
+        /// <summary>The opened tab gets its nested list view once: New in it links the new item to the owner.</summary>
+        void collections_SelectedIndexChanged(object sender, EventArgs e) {
+            TabPage page = collections.SelectedTab;
+            if(page == null || page.Controls.Count > 0) return;
+            XPMemberInfo member = (XPMemberInfo)page.Tag;
+            ListView nested = new ListView(application, view.ObjectSpace, member.CollectionElementType.ClassType, (IEnumerable)member.GetValue(owner), false);
+            Frame frame = new Frame(application, application.CreateControllers());
+            frame.SetView(nested);
+            Control list = nested.Control;
+            list.Dock = DockStyle.Fill;
+            PropertyGrid pane = new PropertyGrid();
+            pane.Dock = DockStyle.Right;
+            pane.Width = 300;
+            list.Tag = pane;
+            FlowLayoutPanel nestedButtons = new FlowLayoutPanel();
+            nestedButtons.Dock = DockStyle.Top;
+            nestedButtons.Height = 34;
+            AddButtons(nestedButtons, frame);
+            page.Controls.Add(list);
+            page.Controls.Add(pane);
+            page.Controls.Add(nestedButtons);
+            nested.Editor.SelectionChanged += new EventHandler(nested_SelectionChanged);
+            nested_SelectionChanged(nested.Editor, EventArgs.Empty);
+        }
+        void nested_SelectionChanged(object sender, EventArgs e) {
+            GridListEditor editor = (GridListEditor)sender;
+            IList selected = editor.SelectedObjects;
+            PropertyGrid pane = (PropertyGrid)editor.GridView.Grid.Tag;
+            pane.SelectedObject = selected.Count == 0 ? null : new ObjectEditWrapper(view.ObjectSpace, selected[0]);
         }
     }
 
     /// <summary>
     /// The persistent members of an object as the metadata lists them, public fields included;
-    /// a reference is chosen from the existing objects of its class.
+    /// a reference is chosen from the existing objects of its class. The wrapper owns its members,
+    /// so a property grid reads and writes them through it.
     /// </summary>
     public class ObjectEditWrapper : ICustomTypeDescriptor {
         ObjectSpace objectSpace;
@@ -139,7 +203,7 @@ namespace DevExpress.ExpressApp.Win {
             return result;
         }
         public PropertyDescriptorCollection GetProperties(Attribute[] attributes) { return GetProperties(); }
-        public object GetPropertyOwner(PropertyDescriptor pd) { return obj; }
+        public object GetPropertyOwner(PropertyDescriptor pd) { return this; }
         public AttributeCollection GetAttributes() { return AttributeCollection.Empty; }
         public string GetClassName() { return obj.GetType().Name; }
         public string GetComponentName() { return null; }
@@ -161,6 +225,10 @@ namespace DevExpress.ExpressApp.Win {
                     return base.Converter;
                 }
             }
+            public override object GetEditor(Type editorBaseType) {
+                if(Member.ReferenceType != null && editorBaseType == typeof(UITypeEditor)) return new ReferenceEditor(objectSpace, Member.MemberType);
+                return base.GetEditor(editorBaseType);
+            }
             public override Type ComponentType { get { return typeof(ObjectEditWrapper); } }
             public override object GetValue(object component) {
                 return base.GetValue(((ObjectEditWrapper)component).Object);
@@ -170,20 +238,50 @@ namespace DevExpress.ExpressApp.Win {
             }
         }
 
+        /// <summary>
+        /// Drops down the existing objects of the class by their display text; the item picked is
+        /// the object set, even when two items show the same text.
+        /// </summary>
+        class ReferenceEditor : UITypeEditor {
+            ObjectSpace objectSpace;
+            Type type;
+            IWindowsFormsEditorService service;
+            public ReferenceEditor(ObjectSpace objectSpace, Type type) {
+                this.objectSpace = objectSpace;
+                this.type = type;
+            }
+            public override UITypeEditorEditStyle GetEditStyle(ITypeDescriptorContext context) { return UITypeEditorEditStyle.DropDown; }
+            public override object EditValue(ITypeDescriptorContext context, IServiceProvider provider, object value) {
+                service = (IWindowsFormsEditorService)provider.GetService(typeof(IWindowsFormsEditorService));
+                ListBox list = new ListBox();
+                list.Items.Add(new Choice(null));
+                foreach(object item in objectSpace.CreateCollection(type)) list.Items.Add(new Choice(item));
+                list.Click += new EventHandler(list_Click);
+                service.DropDownControl(list);
+                return list.SelectedItem == null ? value : ((Choice)list.SelectedItem).Value;
+            }
+            void list_Click(object sender, EventArgs e) {
+                service.CloseDropDown();
+            }
+        }
+
+        class Choice {
+            object value;
+            public Choice(object value) {
+                this.value = value;
+            }
+            public object Value { get { return value; } }
+            public override string ToString() {
+                return DevExpress.Persistent.Base.ReflectionHelper.GetObjectDisplayText(value);
+            }
+        }
+
         class ReferenceConverter : TypeConverter {
             ObjectSpace objectSpace;
             Type type;
             public ReferenceConverter(ObjectSpace objectSpace, Type type) {
                 this.objectSpace = objectSpace;
                 this.type = type;
-            }
-            public override bool GetStandardValuesSupported(ITypeDescriptorContext context) { return true; }
-            public override bool GetStandardValuesExclusive(ITypeDescriptorContext context) { return true; }
-            public override StandardValuesCollection GetStandardValues(ITypeDescriptorContext context) {
-                ArrayList values = new ArrayList();
-                values.Add(null);
-                foreach(object item in objectSpace.CreateCollection(type)) values.Add(item);
-                return new StandardValuesCollection(values);
             }
             public override bool CanConvertFrom(ITypeDescriptorContext context, Type sourceType) { return sourceType == typeof(string); }
             public override object ConvertFrom(ITypeDescriptorContext context, System.Globalization.CultureInfo culture, object value) {
@@ -233,8 +331,16 @@ namespace DevExpress.ExpressApp.Win.Editors {
             gridView.SetData(view.CollectionSource);
             grid.SelectionChanged += new EventHandler(grid_SelectionChanged);
             grid.CellDoubleClick += new DataGridViewCellEventHandler(grid_CellDoubleClick);
+            grid.CellFormatting += new DataGridViewCellFormattingEventHandler(grid_CellFormatting);
             OnControlsCreated();
             return grid;
+        }
+        /// <summary>An enum value that names no member, such as a new document's type, shows as its number.</summary>
+        void grid_CellFormatting(object sender, DataGridViewCellFormattingEventArgs e) {
+            if(e.Value is Enum && !Enum.IsDefined(e.Value.GetType(), e.Value)) {
+                e.Value = Convert.ToInt64(e.Value).ToString();
+                e.FormattingApplied = true;
+            }
         }
         void grid_SelectionChanged(object sender, EventArgs e) {
             OnSelectionChanged();
@@ -325,6 +431,7 @@ namespace DevExpress.XtraGrid.Views.Grid {
             this.grid = grid;
             optionsView = new GridOptionsView(this);
             columns = new GridColumnCollection(this);
+            grid.DataBindingComplete += new DataGridViewBindingCompleteEventHandler(grid_DataBindingComplete);
         }
         public DataGridView Grid { get { return grid; } }
         public GridOptionsView OptionsView { get { return optionsView; } }
@@ -359,6 +466,9 @@ namespace DevExpress.XtraGrid.Views.Grid {
             }
             grid.DataSource = null;
             grid.DataSource = rows;
+        }
+        /// <summary>The grid makes its rows anew when it binds, and again when its window is shown.</summary>
+        void grid_DataBindingComplete(object sender, DataGridViewBindingCompleteEventArgs e) {
             ApplyErrors();
         }
         static ArrayList SortBy(ArrayList rows, string fieldName) {
