@@ -115,11 +115,8 @@ namespace DevExpress.Xpo.Generators {
         }
         /// <summary>
         /// The parameter that the insert of an object with an identity key fills with the key it
-        /// makes, so that the later statements of the batch store that key; null for other objects.
+        /// makes, so that the later statements of the batch store that key.
         /// </summary>
-        public OperandValue GetIdentityParameter(object theObject) {
-            return (OperandValue)identityParameters[theObject];
-        }
         internal OperandValue CreateIdentityParameter(object theObject) {
             OperandValue parameter = new OperandValue();
             identityParameters[theObject] = parameter;
