@@ -40,7 +40,8 @@ namespace TorbeTec.Tests {
             Assert.Null(Hint("[Individual.LastName] In ('x', 'y')"));
             Assert.Equal(CriteriaOperator.Parse("Not [Balance] In (1.0, 2.0)"), Hint("Not [Balance] In (1.0, 2.0)"));
             CriteriaOperator unknownOperand = Hint("Not [Balance] In (1.0, [Individual.Cell])");
-            Assert.Equal("Not ([Balance] In (1.0, null))", unknownOperand.ToString());
+            Assert.Equal("Not ([Balance] In (1.0))", unknownOperand.ToString());
+            Assert.Null(Hint("Not [Balance] In ([Individual.Cell])"));
         }
 
         [Fact]

@@ -127,11 +127,11 @@ namespace DevExpress.Data.Filtering {
             foreach(CriteriaOperator operand in operands)
                 Add(operand);
         }
+        /// <summary>A null operand, such as an unknown operand of an In operator, is left out.</summary>
         public void Add(CriteriaOperator item) {
-            List.Add(item);
+            if(!ReferenceEquals(item, null))
+                List.Add(item);
         }
-        /// <summary>A null operand is kept, as an unknown operand of an In operator is.</summary>
-        protected override void OnValidate(object value) { }
         public CriteriaOperator this[int index] { get { return (CriteriaOperator)List[index]; } }
         public CriteriaOperatorCollection CloneAll() {
             CriteriaOperatorCollection result = new CriteriaOperatorCollection();
