@@ -229,6 +229,19 @@ namespace TorbeTec.Tests {
         }
 
         [Fact]
+        public void ChangingTheClassWithALaterTabOpenShowsTheNewClassAndItsTabs() {
+            TestApplication application = new TestApplication(TestData.NewFile());
+            MainForm form = Show(application, typeof(Individual));
+            application.Run("New", form.View);
+            Open(form, "CreditDispute");
+            form.Classes.SelectedItem = typeof(Agency);
+            Assert.Equal(typeof(Agency), form.View.ObjectType);
+            Assert.Equal("CreditScores CreditDispute", form.Collections.TabPages[0].Text + " " + form.Collections.TabPages[1].Text);
+            Assert.False(form.IsDisposed);
+            form.Dispose();
+        }
+
+        [Fact]
         public void J6_WebHelpOpensTheBrowserWindowWithItsToolbar() {
             TestApplication application = new TestApplication(TestData.NewFile());
             ListView view = application.ShowListView(typeof(Agency));

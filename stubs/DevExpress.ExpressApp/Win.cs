@@ -137,9 +137,10 @@ namespace DevExpress.ExpressApp.Win {
             object current = view.CurrentObject;
             properties.SelectedObject = current == null ? null : new ObjectEditWrapper(view.ObjectSpace, current);
             if(current == null || !ReferenceEquals(current, owner)) {
-                owner = current;
+                owner = null;
                 collections.TabPages.Clear();
                 if(current == null) return;
+                owner = current;
                 foreach(XPMemberInfo member in view.ObjectSpace.Session.GetClassInfo(current).CollectionProperties) {
                     if(!member.IsAssociation) continue;
                     TabPage page = new TabPage(member.Name);
@@ -149,10 +150,10 @@ namespace DevExpress.ExpressApp.Win {
                 collections_SelectedIndexChanged(null, EventArgs.Empty);
             }
         }
-        /// <summary>The opened tab gets its nested list view once: New in it links the new item to the owner.</summary>
+        /// <summary>The opened tab gets its nested list view once: New in it links the new item to the owner. Tabs being cleared get none.</summary>
         void collections_SelectedIndexChanged(object sender, EventArgs e) {
             TabPage page = collections.SelectedTab;
-            if(page == null || page.Controls.Count > 0) return;
+            if(page == null || owner == null || page.Controls.Count > 0) return;
             XPMemberInfo member = (XPMemberInfo)page.Tag;
             ListView nested = new ListView(application, view.ObjectSpace, member.CollectionElementType.ClassType, (IEnumerable)member.GetValue(owner), false);
             Frame frame = new Frame(application, application.CreateControllers());
