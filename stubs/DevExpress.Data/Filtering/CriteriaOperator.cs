@@ -136,17 +136,13 @@ namespace DevExpress.Data.Filtering {
         public CriteriaOperatorCollection CloneAll() {
             CriteriaOperatorCollection result = new CriteriaOperatorCollection();
             foreach(CriteriaOperator operand in this)
-                result.Add(ReferenceEquals(operand, null) ? null : (CriteriaOperator)operand.Clone());
+                result.Add((CriteriaOperator)operand.Clone());
             return result;
         }
         internal void WriteList(StringBuilder text) {
             for(int i = 0; i < Count; i++) {
                 if(i > 0) text.Append(", ");
-                CriteriaOperator operand = this[i];
-                if(ReferenceEquals(operand, null))
-                    text.Append("null");
-                else
-                    text.Append(operand.ToString());
+                text.Append(this[i].ToString());
             }
         }
     }
