@@ -66,6 +66,8 @@ namespace TorbeTec.Tests {
             Assert.Contains("FicoInfo", report.Content);
             Agency equifax = started.CreateObjectSpace().Session.FindObject<Agency>(new BinaryOperator("Name", "Equifax Information Services LLC"));
             Assert.Equal("Atlanta", equifax.City);
+            equifax.City = "Decatur";
+            Assert.Equal("Decatur, GA 30374", equifax.DisplayAddress);
             MainForm form = new MainForm(started);
             form.Classes.SelectedItem = typeof(Agency);
             Assert.Equal(3, ((DevExpress.ExpressApp.Win.Editors.GridListEditor)form.View.Editor).GridView.Grid.Rows.Count);
@@ -112,13 +114,21 @@ namespace TorbeTec.Tests {
             control = events.Control;
             application.Run("New", events);
             application.Run("Save", events);
-            Assert.Single(application.Messages);
+            Assert.Empty(application.Messages);
+            Assert.Equal(1, Count(application, typeof(Events)));
 
             TestApplication restarted = new TestApplication(file);
             Individual loaded = restarted.CreateObjectSpace().Session.FindObject<Individual>(new BinaryOperator("SSN", "123-45-6789"));
             Assert.Equal("Doe , Jane,Q", loaded.FullName);
             Assert.Equal("Jane Q Doe", loaded.DisplayName);
             Assert.Equal("Austin,TX 78701", loaded.DisplayAddress);
+            loaded.LastName = "Roe";
+            loaded.City = "Dallas";
+            loaded.PreviousCity = "Waco";
+            Assert.Equal("Roe , Jane,Q", loaded.FullName);
+            Assert.Equal("Jane Q Roe", loaded.DisplayName);
+            Assert.Equal("Dallas,TX 78701", loaded.DisplayAddress);
+            Assert.Equal("Waco, ", loaded.PreAddress);
             List<int> due = new List<int>();
             foreach(Tasks task in loaded.Tasks) due.Add((int)Math.Round((task.DueDate - task.StartDate).TotalDays));
             due.Sort();

@@ -273,6 +273,13 @@ namespace TorbeTec.Tests {
             Assert.Single(loaded.Notes);
             Assert.Same(loaded.Tasks[0].TaskTypes.Task[0], loaded.Tasks[0]);
             Assert.Equal("Doe , ,", loaded.Events[0].Subject);
+            loaded.ConsumerStatement[0].ActiveExperian = true;
+            loaded.FirstName = "Jane";
+            loaded.Events[0].Save();
+            fresh.CommitChanges();
+            Individual reloaded = new UnitOfWork(TestData.Open(file)).GetObjectByKey<Individual>(client.Oid);
+            Assert.True(reloaded.ConsumerStatement[0].ActiveExperian);
+            Assert.Equal("Doe , Jane,", reloaded.Events[0].Subject);
         }
     }
 }

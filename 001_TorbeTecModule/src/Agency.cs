@@ -73,10 +73,9 @@ namespace TorbeTec.Module
 
         public string DisplayAddress
         {
-            get { return displayAddress; }
-            // Any assigned value is ignored. The stored text is built from the current city, state
-            // and zip: Austin, TX, 78701 gives "Austin, TX 78701". It is rebuilt only when this
-            // setter runs, so later edits to City, State or Zip do not change it.
+            // Any assigned value is ignored. The text is built from the current city, state and
+            // zip: Austin, TX, 78701 gives "Austin, TX 78701", so edits to City, State or Zip show.
+            get { return city + ", " + state + " " + zip; }
             set { this.displayAddress = city + ", " + state + " " + zip; OnChanged("DisplayAddress");}
         }
 

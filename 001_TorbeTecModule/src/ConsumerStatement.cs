@@ -17,17 +17,17 @@ namespace TorbeTec.Module {
         private bool activeEquifax;
         public bool ActiveEquifax {
             get { return activeEquifax; }
-            set { activeEquifax = value; }
+            set { activeEquifax = value; OnChanged("ActiveEquifax"); }
         }
         private bool activeExperian;
         public bool ActiveExperian {
             get { return activeExperian; }
-            set { activeExperian = value; }
+            set { activeExperian = value; OnChanged("ActiveExperian"); }
         }
         private bool activeTransUnion;
         public bool ActiveTransUnion {
             get { return activeTransUnion; }
-            set { activeTransUnion = value; }
+            set { activeTransUnion = value; OnChanged("ActiveTransUnion"); }
         }
         private string notes;
         [Size(4096)]

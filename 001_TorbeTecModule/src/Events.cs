@@ -19,13 +19,13 @@ namespace TorbeTec.Module
         public Individual Individual;
 
         /// <summary>
-        /// Before every save, Subject is replaced with the client's full name.
+        /// Before every save, Subject is replaced with the client's full name, if it has a client.
         /// </summary>
         protected override void OnSaving()
 
         {
-            // Individual must be set before saving; otherwise this line throws.
-            base.Subject = Individual.FullName;
+            // An event with no client keeps its own Subject.
+            if (Individual != null) base.Subject = Individual.FullName;
             base.OnSaving();
         }
 

@@ -41,7 +41,7 @@ namespace TorbeTec.Module {
         }
         private string fullName;
         public string FullName {
-            get { return fullName; }
+            get { return lastName + " , " + firstName + "," + middleName; }
             set {
                 fullName = lastName + " , " + firstName + "," + middleName;
                 OnChanged("FullName");
@@ -49,7 +49,7 @@ namespace TorbeTec.Module {
         }
         private string displayName;
         public string DisplayName {
-            get { return displayName; }
+            get { return firstName + " " + middleName + " " + lastName; }
             set {
                 displayName = firstName + " " + middleName + " " + lastName;
                 OnChanged("DisplayName");
@@ -89,7 +89,7 @@ namespace TorbeTec.Module {
         }
         private string displayAddress;
         public string DisplayAddress {
-            get { return displayAddress; }
+            get { return city + "," + state + " " + zip; }
             set {
                 displayAddress = city + "," + state + " " + zip;
                 OnChanged("DisplayAddress");
@@ -129,7 +129,7 @@ namespace TorbeTec.Module {
         }
         private string preAddress;
         public string PreAddress {
-            get { return preAddress; }
+            get { return previousCity + "," + previousState + " " + previousZip; }
             set {
                 preAddress = previousCity + "," + previousState + " " + previousZip;
                 OnChanged("PreAddress");

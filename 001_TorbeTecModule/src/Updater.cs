@@ -77,7 +77,7 @@ namespace TorbeTec.Module
                 contact_annualreport.Address = "P.O. Box 105281";
                 contact_annualreport.City = "Atlanta";
                 contact_annualreport.State = "GA";
-                contact_annualreport.Zip = "130348-5281";
+                contact_annualreport.Zip = "30348-5281";
                 contact_annualreport.Phone = "1(866)-640-2273";
                 contact_annualreport.Website = "https://www.annualcreditreport.com/cra/index.jsp";
                 contact_annualreport.Save();

@@ -204,6 +204,7 @@ namespace TorbeTec.Module
             this.webBrowser1.Size = new Size(896, 377);
             this.webBrowser1.TabIndex = 2;
             this.webBrowser1.Url = new Uri("http://www.helpsite.example/tips.htm", UriKind.Absolute);
+            this.webBrowser1.DocumentCompleted += new WebBrowserDocumentCompletedEventHandler(this.WebBrowser1_DocumentCompleted);
             // 
             // WebForm
             // 
