@@ -41,6 +41,10 @@ namespace TorbeTec.Tests {
             public IList<ContextValidationResult> Results { get { return results; } }
         }
 
+        class ChangingController : ValidationDisplayableResultsListEditorSettingsController {
+            public void Change(DevExpress.ExpressApp.View view) { OnViewChanging(new ViewControllerViewChangingEventArgs(view)); }
+        }
+
         static ValidationResult Broken(string target, params string[] rules) {
             ValidationResult result = new ValidationResult(new Target(target));
             foreach(string rule in rules) result.AddBrokenRule(new Rule(rule), new RuleMessage(rule + " is broken", "error of " + rule));
@@ -89,6 +93,17 @@ namespace TorbeTec.Tests {
             application.HandleException(new InvalidOperationException("other"));
             Assert.Single(strategy.Windows);
             Assert.Equal(new string[] { "other" }, application.Messages.ToArray());
+        }
+
+        [Fact]
+        public void ViewChangingToADetailViewNoViewOrAnotherClassListLeavesThemAlone() {
+            TestApplication application = new TestApplication(TestData.NewFile());
+            ChangingController controller = new ChangingController();
+            ListView clients = application.CreateListView(application.CreateObjectSpace(), typeof(TorbeTec.Module.Individual), true);
+            controller.Change(application.CreateDetailView(new ObjectSpaceInMemory(), new Target("Amy")));
+            controller.Change(null);
+            controller.Change(clients);
+            Assert.Null(clients.Editor.ProcessSelectedItemAction);
         }
 
         [Fact]

@@ -28,7 +28,10 @@ namespace DevExpress.ExpressApp.Validation.Win {
         }
         protected override void OnViewChanging(ViewControllerViewChangingEventArgs args) {
             base.OnViewChanging(args);
-            ((ListView)args.View).Editor.ProcessSelectedItemAction = showDetailsAction;
+            ListView listView = args.View as ListView;
+            if (listView != null && TargetObjectType.IsAssignableFrom(listView.ObjectType)) {
+                listView.Editor.ProcessSelectedItemAction = showDetailsAction;
+            }
         }
         protected override void OnActivated() {
             base.OnActivated();
