@@ -27,8 +27,8 @@ namespace DevExpress.Xpo {
             }
         }
         /// <summary>
-        /// Each added property gets this owner and each removed one is detached. Either way the
-        /// owner's cached properties are cleared. A null owner is allowed.
+        /// Each added property gets this owner and each removed or cleared one is detached. Either
+        /// way the owner's cached properties are cleared. A null owner is allowed.
         /// </summary>
         protected override void OnInsertComplete(int index, object value) {
             ((ViewProperty)value).SetOwner(owner);
@@ -36,6 +36,12 @@ namespace DevExpress.Xpo {
         }
         protected override void OnRemoveComplete(int index, object value) {
             ((ViewProperty)value).SetOwner(null);
+            if(owner != null) owner.ClearProps();
+        }
+        protected override void OnClear() {
+            foreach(ViewProperty property in this) property.SetOwner(null);
+        }
+        protected override void OnClearComplete() {
             if(owner != null) owner.ClearProps();
         }
         public ViewProperty this[int index] { get { return (ViewProperty)List[index]; } }
