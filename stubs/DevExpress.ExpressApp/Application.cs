@@ -1,5 +1,5 @@
 // Stand-in for the application host (DevExpress.ExpressApp): modules, the application that sets
-// them up, controllers, frames, views, object spaces and the model. It holds what 001-006 call and
+// them up, controllers, frames, views, object spaces and the model. It holds what the modules call and
 // what the host needs to set them going; it is not the vendor's framework.
 using System;
 using System.Collections;

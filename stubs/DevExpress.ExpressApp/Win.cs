@@ -1,6 +1,6 @@
 // Stand-in for the Windows application host and its grid (DevExpress.ExpressApp.Win,
 // DevExpress.ExpressApp.Win.Editors, DevExpress.XtraGrid.Views.Grid): a plain WinForms main window
-// and a DataGridView-backed grid that keeps the options 003 sets.
+// and a DataGridView-backed grid that keeps the options the validation window sets.
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,6 +1,6 @@
 // Stand-in for DevExpress.Persistent.BaseImpl of the application host: the base business classes
 // (a Guid-keyed base object with optimistic locking and deferred deletion, people, notes, tasks,
-// events and file attachments), with the members that 001 and the jobs use.
+// events and file attachments), with the members that TorbeTec.Module and the jobs use.
 using System;
 using DevExpress.Xpo;
 

@@ -1,5 +1,5 @@
-// Stand-in for the mapping attributes of the persistence layer (DevExpress.Xpo) that 001, 003 and
-// 004 put on classes and members.
+// Stand-in for the mapping attributes of the persistence layer (DevExpress.Xpo) that the modules
+// and the persistence layer put on classes and members.
 using System;
 using DevExpress.Xpo.Metadata;
 

@@ -1,5 +1,5 @@
 // Stand-in for the statement and sorting types of the persistence layer (DevExpress.Xpo.DB and
-// DevExpress.Xpo.Generators): the insert, update and delete statements that 004's ProcessingSave
+// DevExpress.Xpo.Generators): the insert, update and delete statements that ProcessingSave
 // sends to the data layer, and the generators that build them from an object's members.
 using System;
 using System.Collections;

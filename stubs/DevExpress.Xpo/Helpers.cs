@@ -1,6 +1,6 @@
 // Stand-in for helper classes of the persistence layer (DevExpress.Xpo.Helpers): the object cache
-// behind 004's SessionCache, change records, the typed criteria visitor that 004's criteria helpers
-// derive from, and the persistent-alias expander built on 004's UnknownCriteriaEleminatorBase.
+// behind SessionCache, change records, the typed criteria visitor that the criteria helpers derive
+// from, and the persistent-alias expander built on UnknownCriteriaEleminatorBase.
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,6 +1,6 @@
 // Stand-in for the metadata base of the persistence layer (DevExpress.Xpo.Metadata): class infos,
 // the dictionary that makes them on first use, and the member path collection. The members
-// themselves come from part 004 (XPMemberInfo, ReflectionClassInfo, service fields).
+// themselves come from DevExpress.Xpo/src (XPMemberInfo, ReflectionClassInfo, service fields).
 using System;
 using System.Collections;
 using System.Reflection;

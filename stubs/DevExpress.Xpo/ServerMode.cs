@@ -1,6 +1,6 @@
 // Stand-in for the server-mode grid source base and the view of the persistence layer
 // (DevExpress.Xpo): a bindable list whose rows, groups and summaries come from Session.SelectData
-// through 004's XpoServerModeGridCacheBase, and XPView, whose rows are 004's ViewProperty columns.
+// through XpoServerModeGridCacheBase, and XPView, whose rows are ViewProperty columns.
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,6 +1,6 @@
 // Stand-in for the session and unit of work of the persistence layer (DevExpress.Xpo). It keeps
-// the new, changed and deleted objects, saves them through 004's ProcessingSave, and loads objects
-// from the data layer's rows through 004's SessionCache, one object per key.
+// the new, changed and deleted objects, saves them through ProcessingSave, and loads objects from the
+// data layer's rows through SessionCache, one object per key.
 using System;
 using System.Collections;
 using System.ComponentModel;
@@ -182,7 +182,7 @@ namespace DevExpress.Xpo {
             if(!TracksChanges) Flush();
         }
         /// <summary>
-        /// Writes every pending object: OnSaving, then 004's ProcessingSave (inserts ordered by
+        /// Writes every pending object: OnSaving, then ProcessingSave (inserts ordered by
         /// SaveOrderer, updates with the lock check), the deletes, and ProcessResults.
         /// </summary>
         protected void Flush() {
@@ -292,7 +292,7 @@ namespace DevExpress.Xpo {
         }
         /// <summary>
         /// Stored objects and this session's new and changed ones, minus deleted ones, that fit the
-        /// criteria; sorted with 004's XPCollectionCompare and cut to the top count.
+        /// criteria; sorted with XPCollectionCompare and cut to the top count.
         /// </summary>
         public ICollection GetObjects(XPClassInfo classInfo, CriteriaOperator criteria, SortingCollection sorting, int topSelectedRecords, bool selectDeleted) {
             ArrayList candidates = new ArrayList();

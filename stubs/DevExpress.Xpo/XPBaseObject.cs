@@ -1,6 +1,6 @@
 // Stand-in for the persistent object base and its collections in the persistence layer
 // (DevExpress.Xpo): new objects register with their session, changes are tracked, and an
-// association collection loads through 004's XPCollectionHelper.
+// association collection loads through XPCollectionHelper.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -123,7 +123,7 @@ namespace DevExpress.Xpo {
         }
     }
 
-    /// <summary>Many-to-many: through the link objects of 004's IntermediateClassInfo.</summary>
+    /// <summary>Many-to-many: through the link objects of IntermediateClassInfo.</summary>
     class XPManyToManyHelper : XPRefCollectionHelper {
         IntermediateClassInfo linkClass;
         IntermediateObjectFieldInfo ownerField;

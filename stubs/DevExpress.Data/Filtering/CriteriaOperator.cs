@@ -1,5 +1,5 @@
 // Stand-in for the criteria classes of DevExpress.Data (DevExpress.Data.Filtering): the operator
-// tree that the persistence layer and part 004 build, compare, print and parse.
+// tree that the persistence layer builds, compares, prints and parses.
 using System;
 using System.Collections;
 using System.Globalization;
