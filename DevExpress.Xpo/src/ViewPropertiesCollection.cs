@@ -13,16 +13,16 @@ namespace DevExpress.Xpo {
         /// <summary>
         /// Goes through IList so the CollectionBase insert hooks run.
         /// </summary>
-        public void Add(ViewProperty sortProperty) {
-            ((IList)this).Add(sortProperty);
+        public void Add(ViewProperty property) {
+            ((IList)this).Add(property);
         }
-        public void AddRange(ViewProperty[] sortProperties) {
-            foreach(ViewProperty it in sortProperties) {
+        public void AddRange(ViewProperty[] properties) {
+            foreach(ViewProperty it in properties) {
                 Add(it);
             }
         }
-        public void Add(ViewPropertiesCollection sortProperties) {
-            foreach(ViewProperty it in sortProperties) {
+        public void Add(ViewPropertiesCollection properties) {
+            foreach(ViewProperty it in properties) {
                 Add(it);
             }
         }

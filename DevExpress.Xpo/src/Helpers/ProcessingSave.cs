@@ -127,19 +127,19 @@ namespace DevExpress.Xpo
 				}
 				Session.UpdateSchema((XPClassInfo[])classList.ToArray(typeof(XPClassInfo)));
 				ArrayList insertUpdateStatements = new ArrayList();
-				ArrayList updateStatements = new ArrayList();
+				ArrayList objectsToUpdate = new ArrayList();
 				ArrayList updateInsertList = new ArrayList();
 				foreach(object obj in processedObjectsList) {
 					if(Session.IsNewObject(obj)) {
 						InternalInsertObject(insertUpdateStatements, updateInsertList, obj);
 					} else {
-						updateStatements.Add(obj);
+						objectsToUpdate.Add(obj);
 					}
 				}
 				foreach(InsertUpdate iu in updateInsertList) {
 					insertUpdateStatements.AddRange(UpdateQueryGenerator.GenerateUpdate(Session.Dictionary, BatchWideData, iu.TheObject, iu.Updatable));
 				}
-				foreach(object obj in updateStatements) {
+				foreach(object obj in objectsToUpdate) {
 					InternalUpdateObject(insertUpdateStatements, obj);
 				}
 				return insertUpdateStatements;

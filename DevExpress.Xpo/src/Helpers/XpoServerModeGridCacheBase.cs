@@ -110,7 +110,7 @@ namespace DevExpress.Xpo.Helpers {
 			Fill(result, -1, GroupCount, ref index, ref currentTopRecord, data, countIndex, aggregateIndexes, groupsSummaryInfo, totalSummaryInfo);
 			return result;
 		}
-		void Fill(XpoListSourceGroupInfo currentGroup, int currentDepth, int groupsCount, ref int currentGroupIndex, ref int currentTopRecord, IList data, int countIndex, Dictionary<AggregateFieldDescriptor, int> aggregateIndexes, List<XpoServerModeGridAggregateItem> groupSummaryInfo, List<XpoServerModeGridAggregateItem> totalSummayInfo) {
+		void Fill(XpoListSourceGroupInfo currentGroup, int currentDepth, int groupsCount, ref int currentGroupIndex, ref int currentTopRecord, IList data, int countIndex, Dictionary<AggregateFieldDescriptor, int> aggregateIndexes, List<XpoServerModeGridAggregateItem> groupSummaryInfo, List<XpoServerModeGridAggregateItem> totalSummaryInfo) {
 			currentGroup.StartIndex = currentTopRecord;
 			currentGroup.Level = currentDepth;
 			currentGroup.StartIndex = currentTopRecord;
@@ -139,14 +139,14 @@ namespace DevExpress.Xpo.Helpers {
 			else {
 				while(currentGroupIndex < data.Count && (currentGroup.ChildrenGroups.Count == 0 || (currentDepth < 0 || IsSameGroup((IList)data[windowStart], (IList)data[currentGroupIndex], currentDepth)))) {
 					XpoListSourceGroupInfo nextGroup = new XpoListSourceGroupInfo();
-					Fill(nextGroup, nextDepth, groupsCount, ref currentGroupIndex, ref currentTopRecord, data, countIndex, aggregateIndexes, groupSummaryInfo, totalSummayInfo);
+					Fill(nextGroup, nextDepth, groupsCount, ref currentGroupIndex, ref currentTopRecord, data, countIndex, aggregateIndexes, groupSummaryInfo, totalSummaryInfo);
 					currentGroup.ChildDataRowCount += nextGroup.ChildDataRowCount;
 					currentGroup.ChildrenGroups.Add(nextGroup);
 				}
 			}
 			FillAggregates(currentGroup.Summary, currentGroup, data, windowStart, currentGroupIndex, aggregateIndexes, groupSummaryInfo);
 			if (currentDepth < 0) {
-				FillAggregates(currentGroup.TotalSummary, currentGroup, data, windowStart, currentGroupIndex, aggregateIndexes, totalSummayInfo);
+				FillAggregates(currentGroup.TotalSummary, currentGroup, data, windowStart, currentGroupIndex, aggregateIndexes, totalSummaryInfo);
 			}
 		}
 		static bool IsSameGroup(IList row1, IList row2, int currentDepth) {
@@ -157,13 +157,13 @@ namespace DevExpress.Xpo.Helpers {
 			return true;
 		}
 
-		private static void FillAggregates(Dictionary<object, object> destinaion, XpoListSourceGroupInfo currentGroup, IList data, int windowStart, int nextWindowStart, Dictionary<AggregateFieldDescriptor, int> aggregateIndexes, List<XpoServerModeGridAggregateItem> summaryInfo) {
+		private static void FillAggregates(Dictionary<object, object> destination, XpoListSourceGroupInfo currentGroup, IList data, int windowStart, int nextWindowStart, Dictionary<AggregateFieldDescriptor, int> aggregateIndexes, List<XpoServerModeGridAggregateItem> summaryInfo) {
 			if(summaryInfo.Count == 0)
 				return;
 			ArrayList window = null;
 			foreach(XpoServerModeGridAggregateItem si in summaryInfo) {
 				if(ReferenceEquals(si.Expression, null))
-					destinaion.Add(si.Key, currentGroup.ChildDataRowCount);
+					destination.Add(si.Key, currentGroup.ChildDataRowCount);
 				else {
 					if(window == null) {
 						window = new ArrayList();
@@ -179,7 +179,7 @@ namespace DevExpress.Xpo.Helpers {
 					} catch (Exception e) {
 						v = e.ToString();
 					}
-					destinaion.Add(si.Key, v);
+					destination.Add(si.Key, v);
 				}
 			}
 		}
@@ -360,15 +360,15 @@ namespace DevExpress.Xpo.Helpers {
 			return inGroupSorting;
 		}
 		SortingCollection BuildInGroupSorting() {
-			bool containsPOhn = false;
+			bool containsKey = false;
 			SortingCollection result = new SortingCollection();
 			for(int i = GroupCount; i < SortInfo.Count; i++) {
 				XpoServerModeGridSortInfo fi = SortInfo[i];
 				if(Object.Equals(KeyExpression, fi.Expression))
-					containsPOhn = true;
+					containsKey = true;
 				result.Add(new SortProperty(CriteriaOperator.ToString(fi.Expression), fi.Direction));
 			}
-			if(!containsPOhn) {
+			if(!containsKey) {
 				result.Add(new SortProperty(CriteriaOperator.ToString(KeyExpression), DevExpress.Xpo.DB.SortingDirection.Ascending));
 			}
 			return result;

@@ -131,9 +131,9 @@ namespace DevExpress.Xpo.Metadata {
 			if(!inherited)
 				flags |= BindingFlags.DeclaredOnly;
 			foreach(FieldInfo field in currentType.GetFields(flags)) {
-				ReflectionFieldInfo person = new ReflectionFieldInfo(this, field, currentValueParent);
-				if(person.IsStruct && person.HasAttribute(PersistentAttribute.AttributeType)) {
-					this.InternalCollectMembers(person.MemberType, person, false);
+				ReflectionFieldInfo member = new ReflectionFieldInfo(this, field, currentValueParent);
+				if(member.IsStruct && member.HasAttribute(PersistentAttribute.AttributeType)) {
+					this.InternalCollectMembers(member.MemberType, member, false);
 				}
 			}
 			foreach(PropertyInfo prop in currentType.GetProperties(flags)) {
@@ -149,9 +149,9 @@ namespace DevExpress.Xpo.Metadata {
 							continue;
 						}
 					}
-					XPMemberInfo person = new ReflectionPropertyInfo(this, prop, currentValueParent);
-					if(person.IsStruct && person.HasAttribute(PersistentAttribute.AttributeType)) {
-						this.InternalCollectMembers(person.MemberType, person, false);
+					XPMemberInfo member = new ReflectionPropertyInfo(this, prop, currentValueParent);
+					if(member.IsStruct && member.HasAttribute(PersistentAttribute.AttributeType)) {
+						this.InternalCollectMembers(member.MemberType, member, false);
 					}
 				}
 				catch(System.Security.SecurityException) { }
@@ -168,8 +168,8 @@ namespace DevExpress.Xpo.Metadata {
 		protected internal override XPMemberInfo GetOwnMember(string memberName) {
 			if(membersCache == null) {
 				Hashtable newMembersCache = new Hashtable();
-				foreach(XPMemberInfo person in OwnMembers) {
-					newMembersCache.Add(person.Name, person);
+				foreach(XPMemberInfo member in OwnMembers) {
+					newMembersCache.Add(member.Name, member);
 				}
 				membersCache = newMembersCache;
 			}
@@ -405,8 +405,8 @@ namespace DevExpress.Xpo.Metadata {
 			ilGenerator.Emit(OpCodes.Ret);
 		}
 		#endregion
-		private static object emtpyNullValue = new object();
-		private object nullValue = emtpyNullValue;
+		private static object emptyNullValue = new object();
+		private object nullValue = emptyNullValue;
 		string name;
 		protected abstract MemberInfo Info { get; }
 
@@ -443,13 +443,13 @@ namespace DevExpress.Xpo.Metadata {
 			}
 		}
 		protected override void DropCache() {
-			nullValue = emtpyNullValue;
+			nullValue = emptyNullValue;
 			base.DropCache();
 		}
 		object NullValue {
 			get {
 				object result = nullValue;
-				if(emtpyNullValue == result) {
+				if(emptyNullValue == result) {
 					result = GetNullValue();
 					nullValue = result;
 				}

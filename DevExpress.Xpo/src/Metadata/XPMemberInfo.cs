@@ -438,9 +438,9 @@ namespace DevExpress.Xpo.Metadata {
                 return intermediateClass;
             }
         }
-        private void InitIntermediateClassInfo(XPMemberInfo relatedProperty, string tableNameOverload) {
+        private void InitIntermediateClassInfo(XPMemberInfo relatedProperty, string tableNameOverride) {
             bool isLeft;
-            string tableName = GetRelationTableName(out isLeft, relatedProperty, tableNameOverload);
+            string tableName = GetRelationTableName(out isLeft, relatedProperty, tableNameOverride);
             intermediateClass = Owner.Dictionary.QueryClassInfo("", tableName);
             if(intermediateClass == null) {
                 intermediateClass = new DevExpress.Xpo.Metadata.Helpers.IntermediateClassInfo(
@@ -448,12 +448,12 @@ namespace DevExpress.Xpo.Metadata {
                     Owner.Dictionary, tableName);
             }
         }
-        private string GetRelationTableName(out bool isLeft, XPMemberInfo relatedProperty, string tableNameOverload) {
+        private string GetRelationTableName(out bool isLeft, XPMemberInfo relatedProperty, string tableNameOverride) {
             string first = this.CollectionElementType.TableName + this.Name;
             string second = relatedProperty.CollectionElementType.TableName + relatedProperty.Name;
             isLeft = second.CompareTo(first) > 0;
-            if(tableNameOverload != null && tableNameOverload.Length > 0) {
-                return tableNameOverload;
+            if(tableNameOverride != null && tableNameOverride.Length > 0) {
+                return tableNameOverride;
             }
             return string.Format(System.Globalization.CultureInfo.InvariantCulture, isLeft ? "{0}_{1}" : "{1}_{0}", second, first);
         }
