@@ -12,7 +12,7 @@ namespace DevExpress.ExpressApp.Validation.Win {
         private SimpleAction showDetailsAction;
         private void showDetailsAction_Execute(object sender, SimpleActionExecuteEventArgs e) {
             ShowViewParameters showViewParameters = new ShowViewParameters();
-            showViewParameters.CreatedView = Application.CreateDetailView((ObjectSpace)new ObjectSpaceInMemory(), View.SelectedObjects[0]);
+            showViewParameters.CreatedView = Application.CreateDetailView(new ObjectSpaceInMemory(), View.SelectedObjects[0]);
             showViewParameters.TargetWindow = TargetWindow.NewModalWindow;
             showViewParameters.Context = TemplateContext.PopupWindow;
             showViewParameters.Controllers.Add(this.Application.CreateController<DialogController>());
@@ -47,13 +47,13 @@ namespace DevExpress.ExpressApp.Validation.Win {
             editor.GridView.OptionsView.ShowFooter = false;
             ErrorMessages errorMessages = new ErrorMessages();
             List<string> targetsList = new List<string>();
-            foreach (ValidationDisplayableResult validationResult in ((GridListEditor)sender).DataSource) {
+            foreach (ValidationDisplayableResult validationResult in editor.DataSource) {
                 errorMessages.AddMessage("RuleMessage", validationResult, "Validation error");
                 if (!targetsList.Contains(validationResult.Target)) {
                     targetsList.Add(validationResult.Target);
                 }
             }
-            ((GridListEditor)sender).GridView.ErrorMessages = errorMessages;
+            editor.GridView.ErrorMessages = errorMessages;
             if (targetsList.Count == 1) {
                 editor.GridView.Columns["Target"].GroupIndex = -1;
             }

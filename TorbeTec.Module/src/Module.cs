@@ -17,10 +17,9 @@ namespace TorbeTec.Module {
         /// Person) join this application's data model.
         /// </summary>
         public override System.Collections.Generic.IList<System.Reflection.Assembly> GetPersistentObjectAssemblies() {
-            System.Collections.Generic.IList<System.Reflection.Assembly> res = new System.Reflection.Assembly[] {
+            return new System.Reflection.Assembly[] {
                 typeof(DevExpress.ExpressApp.Validation.Win.Module).Assembly,
                 typeof(DevExpress.Persistent.BaseImpl.Person).Assembly };
-			return res;
         }
         /// <summary>
         /// The Validation module is loaded with this module.

@@ -18,8 +18,7 @@ namespace DevExpress.Xpo.Metadata {
         protected abstract bool CanPersist {get;}
         
         static string GetAttributeName(Attribute attribute) {
-            Type t = attribute.GetType();
-            if(t != typeof(CustomAttribute)) {
+            if(attribute.GetType() != typeof(CustomAttribute)) {
                 return attribute.GetType().Name;
             } else {
                 return ((CustomAttribute)attribute).Name;

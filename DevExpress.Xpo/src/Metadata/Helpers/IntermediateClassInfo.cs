@@ -67,10 +67,10 @@ namespace DevExpress.Xpo.Metadata.Helpers {
 			base.AddMember(newMember);
 		}
 		protected override bool CanPersist {
-			get { return true; ; }
+			get { return true; }
 		}
 		public override Type ClassType {
-			get { return null; ; }
+			get { return null; }
 		}
 		protected internal override object CreateObjectInstance(Session session, XPClassInfo instantiationClassInfo) {
 			return new IntermediateObject(session, instantiationClassInfo);
