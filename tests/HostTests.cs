@@ -51,7 +51,7 @@ namespace TorbeTec.Tests {
         }
 
         [Fact]
-        public void J1_SetupSeedsOnceAndStartShowsTheAgencies() {
+        public void SetupSeedsOnceAndStartShowsTheAgencies() {
             string file = TestData.NewFile();
             for(int start = 0; start < 2; start++) {
                 TestApplication application = new TestApplication(file);
@@ -75,7 +75,7 @@ namespace TorbeTec.Tests {
         }
 
         [Fact]
-        public void J5_NewIsRefusedAtTheFifthClient() {
+        public void NewIsRefusedAtTheFifthClient() {
             TestApplication application = new TestApplication(TestData.NewFile());
             ListView view = application.ShowListView(typeof(Individual));
             Control control = view.Control;
@@ -87,7 +87,7 @@ namespace TorbeTec.Tests {
         }
 
         [Fact]
-        public void J2_J3_ClientMadeWithNewIsEditedSavedAndFoundAfterRestart() {
+        public void ClientMadeWithNewIsEditedSavedAndFoundAfterRestart() {
             string file = TestData.NewFile();
             TestApplication application = new TestApplication(file);
             ListView view = application.ShowListView(typeof(Individual));
@@ -252,7 +252,7 @@ namespace TorbeTec.Tests {
         }
 
         [Fact]
-        public void J6_WebHelpOpensTheBrowserWindowWithItsToolbar() {
+        public void WebHelpOpensTheBrowserWindowWithItsToolbar() {
             TestApplication application = new TestApplication(TestData.NewFile());
             ListView view = application.ShowListView(typeof(Agency));
             List<string> items = new List<string>();

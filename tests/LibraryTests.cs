@@ -33,7 +33,7 @@ namespace TorbeTec.Tests {
         }
 
         [Fact]
-        public void J13_HintCriteriaDropWhatChangedObjectsMakeUnknown() {
+        public void HintCriteriaDropWhatChangedObjectsMakeUnknown() {
             Assert.Equal(CriteriaOperator.Parse("[Balance] > 1.0"), Hint("[Individual.LastName] = 'x' And [Balance] > 1.0"));
             Assert.Null(Hint("[Individual.LastName] = 'x' Or [Balance] > 1.0"));
             Assert.Null(Hint("Not [Individual.LastName] = 'x'"));
@@ -61,7 +61,7 @@ namespace TorbeTec.Tests {
         }
 
         [Fact]
-        public void J14_ServerModeSourceGivesCountsGroupsSummariesAndRowIndexes() {
+        public void ServerModeSourceGivesCountsGroupsSummariesAndRowIndexes() {
             UnitOfWork session = Creditors(CreditType.Taxes, 10.0, CreditType.Mortgages, 100.0, CreditType.Taxes, 30.0);
             XpoServerModeGridObjectDataSource source = Source(session);
             CriteriaOperator type = source.GetColumnExpression("CreditType");
@@ -110,7 +110,7 @@ namespace TorbeTec.Tests {
         }
 
         [Fact]
-        public void J15_ViewColumnsGiveRowsAndAChangedColumnResetsTheView() {
+        public void ViewColumnsGiveRowsAndAChangedColumnResetsTheView() {
             UnitOfWork session = Creditors(CreditType.Taxes, 10.0, CreditType.Mortgages, 100.0, CreditType.Taxes, 30.0);
             XPView view = new XPView(session, typeof(Creditors));
             view.Properties.Add(new ViewProperty("Type", SortDirection.Descending, "[CreditType]", true, true));

@@ -22,7 +22,7 @@ namespace TorbeTec.Tests {
         }
 
         [Fact]
-        public void J4_DocumentFileGoesIntoTheDataFileAndComesBackOut() {
+        public void DocumentFileGoesIntoTheDataFileAndComesBackOut() {
             string file = TestData.NewFile();
             TestApplication application = new TestApplication(file);
             ObjectSpace space = application.CreateObjectSpace();
@@ -62,13 +62,13 @@ namespace TorbeTec.Tests {
         }
 
         [Fact]
-        public void J8_BaseObjectsModuleAddsTheBaseClassesOnlyWhenAsked() {
+        public void BaseObjectsModuleAddsTheBaseClassesOnlyWhenAsked() {
             Assert.Contains(typeof(Person), SetUp(new DevExpress.ExpressApp.Objects.Module(true)).PersistentTypes);
             Assert.DoesNotContain(typeof(Person), SetUp(new DevExpress.ExpressApp.Objects.Module()).PersistentTypes);
         }
 
         [Fact]
-        public void J9_BonusSkinsAreRegisteredByName() {
+        public void BonusSkinsAreRegisteredByName() {
             DevExpress.UserSkins.BonusSkins.Register();
             foreach(string name in new string[] { "Coffee", "Liquid Sky", "London Liquid Sky", "Glass Oceans", "Stardust" }) {
                 Assert.Contains(name, SkinManager.Default.SkinNames);

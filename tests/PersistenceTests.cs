@@ -14,7 +14,7 @@ using Xunit;
 namespace TorbeTec.Tests {
     public class PersistenceTests {
         [Fact]
-        public void J10_ClassInfoListsMembersKeysSizesAssociationsAndServiceFields() {
+        public void ClassInfoListsMembersKeysSizesAssociationsAndServiceFields() {
             UnitOfWork session = new UnitOfWork(TestData.Open(null));
             XPClassInfo creditors = session.GetClassInfo(typeof(Creditors));
             Assert.Equal("Oid", creditors.KeyProperty.Name);
@@ -58,7 +58,7 @@ namespace TorbeTec.Tests {
         }
 
         [Fact]
-        public void J11_CommitInsertsReferencedObjectsFirstMakesKeysAndLocksVersions() {
+        public void CommitInsertsReferencedObjectsFirstMakesKeysAndLocksVersions() {
             string file = TestData.NewFile();
             IDataLayer dataLayer = TestData.Open(file);
             UnitOfWork session = new UnitOfWork(dataLayer);
@@ -167,7 +167,7 @@ namespace TorbeTec.Tests {
         }
 
         [Fact]
-        public void J12_CollectionsLoadByCriteriaAndAssociationAndSort() {
+        public void CollectionsLoadByCriteriaAndAssociationAndSort() {
             UnitOfWork session = new UnitOfWork(TestData.Open(null));
             Individual client = new Individual(session);
             string[] names = { "beta", "Alpha", "gamma" };
@@ -206,7 +206,7 @@ namespace TorbeTec.Tests {
         }
 
         [Fact]
-        public void J16_SessionKeepsOneObjectPerKeyDefaultSessionWorksAndLicenceIsRefused() {
+        public void SessionKeepsOneObjectPerKeyDefaultSessionWorksAndLicenceIsRefused() {
             UnitOfWork session = new UnitOfWork(TestData.Open(null));
             Agency agency = new Agency(session);
             session.CommitChanges();

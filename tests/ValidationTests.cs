@@ -55,7 +55,7 @@ namespace TorbeTec.Tests {
         }
 
         [Fact]
-        public void J7_BrokenRulesOfTwoTargetsAreListedGroupedByTarget() {
+        public void BrokenRulesOfTwoTargetsAreListedGroupedByTarget() {
             TestApplication application = new TestApplication(TestData.NewFile());
             CapturingStrategy strategy = new CapturingStrategy(application);
             application.ShowViewStrategy = strategy;
